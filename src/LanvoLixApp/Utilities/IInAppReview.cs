@@ -1,0 +1,10 @@
+namespace LanvoLixApp.Utilities
+{
+    /// <summary>
+    /// Opens the platform's in-app review flow.
+    /// </summary>
+    public interface IInAppReview
+    {
+        void LaunchReview();
+    }
+}

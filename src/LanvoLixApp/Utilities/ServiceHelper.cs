@@ -1,0 +1,15 @@
+using System;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui;
+
+namespace LanvoLixApp.Utilities;
+
+public static class ServiceHelper
+{
+    public static T GetService<T>() where T : class
+    {
+        // Throws instead of returning null, so callers never have to check the result.
+        T _service = IPlatformApplication.Current?.Services?.GetService<T>() ?? throw new InvalidOperationException($"Service {typeof(T)} not found.");
+        return _service;
+    }
+}

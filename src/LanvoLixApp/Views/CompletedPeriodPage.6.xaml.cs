@@ -1,0 +1,7 @@
+using LanvoLixApp.Model;
+
+namespace LanvoLixApp.Views;
+
+public partial class CompletedPeriodPage : UIComponents.LanvoLixBasePage
+{
+}

@@ -1,0 +1,172 @@
+using System.Diagnostics.CodeAnalysis;
+using LanvoLix.Models;
+using LanvoLixApp.Model;
+using LanvoLixApp.UIComponents;
+using LanvoLixApp.Utilities;
+using Syncfusion.Maui.DataSource;
+
+namespace LanvoLixApp.Views;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class CompletedPeriodPage : LanvoLixBasePage
+{
+    private CollectionView CompletedPeriods;
+    private Label CompletedText;
+    private Label PeriodText;
+    private Label LabelTotalText;
+    private Button CompleteButton;
+
+    public CompletedPeriodPage()
+    {
+        InitializeComponent();
+        BindingContext = Vm = new CompletedPeriodViewModel(this, User.Instance.TimePeriods);
+    }
+
+    protected override async void OnAppearing()
+    {   
+        // Last() throws on an empty TimePeriods, and it runs before InitializePage, so an empty
+        // list fails before the page is initialised.
+        CompletedPeriods.ScrollTo(User.Instance.TimePeriods.Last(), null, ScrollToPosition.Center);
+        await InitializePage(Vm);
+        
+    }
+
+    /// <summary>
+    /// Replaces the XAML-generated InitializeComponent; the attribute tells the compiler these five
+    /// fields are set once it returns.
+    /// </summary>
+    [MemberNotNull(nameof(CompletedPeriods), nameof(CompletedText), nameof(PeriodText), nameof(LabelTotalText), nameof(CompleteButton))]
+    private void InitializeComponent()
+    {
+        var localizer = FindAppResource("L10n") as IValueConverter;
+
+        Resources = new ResourceDictionary();
+        Resources.Add("boolToColor", new BoolToColorConverter());
+        NavigationPage.SetTitleView(this, new PageTitle());
+
+        var titleLabel = new Label
+        {
+            FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
+            FontAttributes = FontAttributes.Bold,
+            HorizontalOptions = LayoutOptions.Center
+        };
+        titleLabel.SetBinding(Label.TextProperty, new Binding(".", converter: localizer, converterParameter: "MarkPeriodAsCompleted"));
+        Grid.SetRow(titleLabel, 0);
+
+        var separator = new BoxView
+        {
+            Color = Colors.Gray,
+            HeightRequest = 1
+        };
+        Grid.SetRow(separator, 1);
+
+        CompletedText = CreateHeaderLabel(localizer, "Completed", 0, TextAlignment.End);
+        PeriodText = CreateHeaderLabel(localizer, "Period", 1, TextAlignment.Center);
+        LabelTotalText = CreateHeaderLabel(localizer, "Total", 2, TextAlignment.End);
+
+        var headerGrid = new Grid
+        {
+            ColumnDefinitions =
+            {
+                new ColumnDefinition(new GridLength(20, GridUnitType.Star)),
+                new ColumnDefinition(new GridLength(56, GridUnitType.Star)),
+                new ColumnDefinition(new GridLength(24, GridUnitType.Star))
+            }
+        };
+        headerGrid.Children.Add(CompletedText);
+        headerGrid.Children.Add(PeriodText);
+        headerGrid.Children.Add(LabelTotalText);
+
+        var header = new StackLayout();
+        header.Children.Add(headerGrid);
+
+        CompletedPeriods = new CollectionView
+        {
+            VerticalOptions = LayoutOptions.Fill,
+            HorizontalOptions = LayoutOptions.Fill,
+            SelectionMode = SelectionMode.Single,
+            Header = header,
+            ItemTemplate = new DataTemplate(LoadPeriodItemTemplate)
+        };
+        CompletedPeriods.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedItem", BindingMode.TwoWay));
+        CompletedPeriods.SelectionChanged += CompletedPeriods_SelectionChanged;
+        Grid.SetRow(CompletedPeriods, 2);
+
+        CompleteButton = new Button
+        {
+            Style = FindAppResource("ButtonStyle") as Style,
+            VerticalOptions = LayoutOptions.End,
+            HorizontalOptions = LayoutOptions.Fill
+        };
+        CompleteButton.SetBinding(Button.TextProperty, new Binding(".", converter: localizer, converterParameter: "CompletePeriod"));
+        CompleteButton.Clicked += CompleteButton_Clicked;
+        Grid.SetRow(CompleteButton, 3);
+
+        var layout = new Grid
+        {
+            Padding = new Thickness(10),
+            RowDefinitions =
+            {
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Auto),
+                new RowDefinition(GridLength.Star),
+                new RowDefinition(GridLength.Auto)
+            }
+        };
+        layout.Children.Add(titleLabel);
+        layout.Children.Add(separator);
+        layout.Children.Add(CompletedPeriods);
+        layout.Children.Add(CompleteButton);
+
+        Content = layout;
+    }
+
+    private static Label CreateHeaderLabel(IValueConverter? localizer, string textKey, int column, TextAlignment horizontalAlignment)
+    {
+        var label = new Label
+        {
+            FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+            TextColor = Colors.DarkGray,
+            HorizontalTextAlignment = horizontalAlignment,
+            VerticalTextAlignment = TextAlignment.Center
+        };
+        label.SetBinding(Label.TextProperty, new Binding(".", converter: localizer, converterParameter: textKey));
+        Grid.SetColumn(label, column);
+        return label;
+    }
+
+    private static object? FindAppResource(string key)
+    {
+        // Returns null when there is no current application or the key is missing; callers then
+        // get no localizer or style.
+        if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var value))
+            return value;
+
+        return null;
+    }
+
+    private void CompleteButton_Clicked(object? sender, EventArgs e)
+    {
+        Vm.CompletePeriodCommand.Execute(null);
+    }
+
+    void CompletedPeriods_SelectionChanged(object? sender, Microsoft.Maui.Controls.SelectionChangedEventArgs e)
+    {
+        // The flag is cleared first, so it stays false when the selection is empty or is not a
+        // CompletedPeriodListItem.
+        Vm.IsCompletedPeriodSelected = false;
+
+        if (e.CurrentSelection.FirstOrDefault() == null)
+            return;
+
+        var selectedDate = e.CurrentSelection.FirstOrDefault() as CompletedPeriodListItem;
+
+        if (selectedDate == null)
+            return;
+
+        Vm?.CurrenCompletedPeriodListItemChangedCommand?.Execute(selectedDate);
+
+        // Set to true only after the view model has been given the new item.
+        Vm.IsCompletedPeriodSelected = true;
+    }
+}
