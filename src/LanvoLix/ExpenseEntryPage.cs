@@ -1,19 +1,14 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Mvvm.Messaging;
 using LanvoLix.MAUI.App.Services;
-using LanvoLix.MAUI.App.Services.Interfaces;
 using LanvoLix.MAUI.App.Services.Messages;
-using LanvoLix.Maui.Client;
-using LanvoLix.Maui.Client.Models.Organisation;
 using LanvoLix.Services;
-using LanvoLix.Services.Interfaces;
 using LanvoLixApp.Model;
 using LanvoLixApp.UIComponents;
 using LanvoLixApp.Utilities;
 using Syncfusion.Maui.Inputs;
 using System.Text;
 using System.Text.Json;
-using Activity = LanvoLix.Models.Activity;
+using Activity = LanvoLix.Models.Activity2;
 
 namespace LanvoLix
 {
@@ -574,7 +569,7 @@ namespace LanvoLix
 
         public DateTime SelectedDate
         {
-            get { return datePicker.Date; }
+            get { return datePicker.Date.Value; }
         }
 
         private async Task Save()
@@ -636,7 +631,7 @@ namespace LanvoLix
             ExpenseItemEntry expenseItemEntry = viewModel.ExpenseItemEntry;
             // The time part is dropped, so a pick at 14:35 on any day is stored as 00:00 on that
             // day.
-            expenseItemEntry.Date = new DateTime(datePicker.Date.Year, datePicker.Date.Month, datePicker.Date.Day, 0, 0, 0, 0);
+            expenseItemEntry.Date = datePicker.Date.Value.Date;
             expenseItemEntry.Cost = Convert.ToDecimal(costsEntry?.Text);
             // Validation has already made sure SelectedProject is not null.
             expenseItemEntry.ProjectId = viewModel.SelectedProject.Id;
@@ -666,7 +661,7 @@ namespace LanvoLix
             ExpenseItemEntry expenseItemEntry = new ExpenseItemEntry()
             {
                 Id = Guid.NewGuid(),
-                Date = new DateTime(datePicker.Date.Year, datePicker.Date.Month, datePicker.Date.Day, 0, 0, 0, 0),
+                Date = datePicker.Date.Value.Date,
                 ParentProjectId = viewModel.SelectedParentProject?.Id,
                 ProjectId = viewModel.SelectedProject.Id,
                 ActivityId = viewModel.SelectedActivity?.Id == Guid.Empty ? null : viewModel.SelectedActivity?.Id,

@@ -16,6 +16,8 @@ using LanvoLix.MAUI.App.Utilities;
 using LanvoLix.MAUI.App.Model;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.Messaging;
+using Activity = LanvoLix.Models.Activity2;
+using Location = LanvoLix.MAUI.App.Model.Location;
 
 namespace LanvoLix;
 
@@ -1181,7 +1183,7 @@ public class HourEntryPage : LanvoLixBasePage
         // Minutes.
         this.ItemToModify.Hours = Convert.ToInt32(hoursText);
         this.ItemToModify.Minutes = Convert.ToInt32(minutesText);
-        this.ItemToModify.Date = new DateTime(this.datePicker.Date.Year, this.datePicker.Date.Month, this.datePicker.Date.Day, 0, 0, 0, 0);
+        this.ItemToModify.Date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0);
         this.ItemToModify.StartTime = null;
         this.ItemToModify.EndTime = null;
         this.ItemToModify.ProjectId = projectId;
@@ -1237,7 +1239,7 @@ public class HourEntryPage : LanvoLixBasePage
         {
             Hours = Convert.ToInt32(hoursText),
             Minutes = Convert.ToInt32(minutesText),
-            Date = new DateTime(this.datePicker.Date.Year, this.datePicker.Date.Month, this.datePicker.Date.Day, 0, 0, 0, 0),
+            Date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0),
             ProjectId = projectId,
             ParentProjectId = this.ProjectFilterEnabled()
            ?
@@ -1264,7 +1266,7 @@ public class HourEntryPage : LanvoLixBasePage
     private void UpdateModifiedHourEntry(TimeSpan startTime, TimeSpan endTime, Guid projectId, Organisation org)
     {
         var nextDay = this.nextDaySwitch.IsToggled;
-        this.ItemToModify.Date = new DateTime(this.datePicker.Date.Year, this.datePicker.Date.Month, this.datePicker.Date.Day, 0, 0, 0, 0);
+        this.ItemToModify.Date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0);
         this.ItemToModify.StartTime = this.ItemToModify.Date.Add(startTime);
         // When the next-day switch is on, the end time lands on the following calendar day. For
         // example, date 10 March with start 22:00 and end 06:00 gives StartTime 10 March 22:00 and
@@ -1312,7 +1314,7 @@ public class HourEntryPage : LanvoLixBasePage
 
     private async Task<HoursEntry> CreateNewHourEntry(TimeSpan startTime, TimeSpan endTime, Guid projectId)
     {
-        var date = new DateTime(this.datePicker.Date.Year, this.datePicker.Date.Month, this.datePicker.Date.Day, 0, 0, 0, 0);
+        var date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0);
         var nextDay = this.nextDaySwitch.IsToggled;
         var userloc = await this.GetUserLocation();
         return new HoursEntry
@@ -1402,7 +1404,7 @@ public class HourEntryPage : LanvoLixBasePage
                     continue;
                 }
 
-                var date = new DateTime(this.datePicker.Date.Year, this.datePicker.Date.Month, this.datePicker.Date.Day, 0, 0, 0, 0);
+                var date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0);
                 var newStartTime = date.Add(startTime);
                 var newEndTime = date.Add(endTime);
 
@@ -1419,7 +1421,7 @@ public class HourEntryPage : LanvoLixBasePage
 
         if (org.DisallowFutureTimeEntries)
         {
-            var date = new DateTime(this.datePicker.Date.Year, this.datePicker.Date.Month, this.datePicker.Date.Day, 0, 0, 0, 0);
+            var date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0);
             var currentStartTime = date.Add(startTime);
             var currentEndTime = date.Add(endTime);
             // This is the last tick of today in local time (23:59:59.9999999). Any start or end
@@ -1558,7 +1560,7 @@ public class HourEntryPage : LanvoLixBasePage
 
         if (org.DisallowFutureTimeEntries)
         {
-            var date = new DateTime(this.datePicker.Date.Year, this.datePicker.Date.Month, this.datePicker.Date.Day, 0, 0, 0, 0);
+            var date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0);
             var todayEnd = DateTime.Today.AddDays(1).AddTicks(-1);
             if (date > todayEnd || date > todayEnd)
             {
@@ -1883,7 +1885,7 @@ public class HourEntryPage : LanvoLixBasePage
     {
         get
         {
-            return this.datePicker.Date;
+            return this.datePicker.Date.Value;
         }
     }
 }

@@ -26,8 +26,8 @@ public class HourListFooterGrid : Grid
             new ColumnDefinition { Width = new GridLength(20, GridUnitType.Star) }
         };
         // Add labels to the Grid
-        Add(new StackLayout { VerticalOptions = LayoutOptions.Center, Spacing = 0, Children = { txtSign } }, 0, 0);
-        Add(hourLabel, 1, 0);
+        this.Add(new StackLayout { VerticalOptions = LayoutOptions.Center, Spacing = 0, Children = { txtSign } }, 0, 0);
+        this.Add(hourLabel, 1, 0);
     }
 
     public void SetTime(TimeCalculation.TimeAmount time)

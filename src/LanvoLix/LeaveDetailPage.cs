@@ -140,7 +140,7 @@ namespace LanvoLix
         {
             get
             {
-                return datePicker.Date;
+                return datePicker.Date.Value;
             }
         }
         async void CancelButton_Clicked(object sender, EventArgs e)
@@ -201,7 +201,7 @@ namespace LanvoLix
             var item = _viewModel.SelectedItem;
             // Time is cut to midnight, so the stored date matches the whole-day dates used in the
             // duplicate check.
-            item.Date = new DateTime(datePicker.Date.Year, datePicker.Date.Month, datePicker.Date.Day, 0, 0, 0, 0);
+            item.Date = new DateTime(datePicker.Date.Value.Year, datePicker.Date.Value.Month, datePicker.Date.Value.Day, 0, 0, 0, 0);
             // Only runs after Validate has passed. Convert.ToDecimal uses the current culture, as
             // decimal.TryParse does in Validate.
             item.Hours = Convert.ToDecimal(hourEntry?.Text);
@@ -212,7 +212,7 @@ namespace LanvoLix
             var _leaveItem = new LeaveDetailListItem()
             {
                 Id = Guid.NewGuid(),
-                Date = new DateTime(datePicker.Date.Year, datePicker.Date.Month, datePicker.Date.Day, 0, 0, 0, 0),
+                Date = new DateTime(datePicker.Date.Value.Year, datePicker.Date.Value.Month, datePicker.Date.Value.Day, 0, 0, 0, 0),
                 Hours = Convert.ToDecimal(hourEntry.Text),
                 LeaveRequestId = _viewModel.LeaveRequestListItem.Id
             };
@@ -231,7 +231,7 @@ namespace LanvoLix
             }
             // Only days belonging to the same leave request count as duplicates.
             var dates = _viewModel?.LeaveDetails?.Where(x => x.LeaveRequestId == _viewModel?.LeaveRequestListItem.Id).Select(x => x.Date).ToList();
-            if (dates != null && dates.Contains(datePicker.Date))
+            if (dates != null && dates.Contains(datePicker.Date.Value))
             {
                 // A matching date is allowed when it belongs to the item being edited, so saving
                 // an unchanged date does not report it as a duplicate. For a new item
@@ -249,7 +249,7 @@ namespace LanvoLix
                 sb.Append(L10n.Localize("DateOutsideLeavePeriod") + Environment.NewLine);
             }
             // Only Saturday and Sunday are refused. Public holidays are not checked here.
-            if (datePicker.Date.DayOfWeek == DayOfWeek.Saturday || datePicker.Date.DayOfWeek == DayOfWeek.Sunday)
+            if (datePicker.Date.Value.DayOfWeek == DayOfWeek.Saturday || datePicker.Date.Value.DayOfWeek == DayOfWeek.Sunday)
             {
                 sb.Append(L10n.Localize("DateIsWeekend") + Environment.NewLine);
             }

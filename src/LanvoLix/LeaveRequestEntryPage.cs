@@ -2,12 +2,10 @@ using System.Text;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 using LanvoLix.MAUI.App.Services.Messages;
-using LanvoLix.MAUI.App.Services.Interfaces;
 using LanvoLix.MAUI.App.Services;
 using LanvoLix.MAUI.App.Utilities;
 using LanvoLix.Models;
 using LanvoLix.Services;
-using LanvoLixApp.BL;
 using LanvoLixApp.Model;
 using LanvoLixApp.UIComponents;
 
@@ -288,8 +286,8 @@ namespace LanvoLix
             return new LeaveRequest
             {
                 Id = viewModel.LeaveRequest.Id,
-                StartDate = datePickerStartDate.Date,
-                EndDate = datePickerEndDate.Date,
+                StartDate = datePickerStartDate.Date.Value,
+                EndDate = datePickerEndDate.Date.Value,
                 Comment = commentEntry.Text,
                 ActivityId = viewModel.SelectedActivity.Id,
                 ApplicationUserId = Preferences.Default.Get<string>("UserId", ""),
@@ -302,8 +300,8 @@ namespace LanvoLix
             return new LeaveRequest
             {
                 Id = Guid.NewGuid(),
-                StartDate = new DateTime(datePickerStartDate.Date.Year, datePickerStartDate.Date.Month, datePickerStartDate.Date.Day, 0, 0, 0),
-                EndDate = new DateTime(datePickerEndDate.Date.Year, datePickerEndDate.Date.Month, datePickerEndDate.Date.Day, 0, 0, 0),
+                StartDate = new DateTime(datePickerStartDate.Date.Value.Year, datePickerStartDate.Date.Value.Month, datePickerStartDate.Date.Value.Day, 0, 0, 0),
+                EndDate = new DateTime(datePickerEndDate.Date.Value.Year, datePickerEndDate.Date.Value.Month, datePickerEndDate.Date.Value.Day, 0, 0, 0),
                 ActivityId = activityId,
                 ApplicationUserId = Preferences.Default.Get<string>("UserId", ""),
                 Created = DateTime.Now,
@@ -370,7 +368,7 @@ namespace LanvoLix
             if (datePickerStartDate != null && datePickerEndDate != null)
             {
                 ApprovalService service = new ApprovalService();
-                var overlappingRequests = await service.GetMyApprovedLeaveRequests(this.datePickerStartDate.Date, this.datePickerEndDate.Date);
+                var overlappingRequests = await service.GetMyApprovedLeaveRequests(this.datePickerStartDate.Date.Value, this.datePickerEndDate.Date.Value);
                 if (overlappingRequests.Any())
                 {
                     errors.Append(L10n.Localize("ValidateLeaveRequestOverlapsWithApprovedRequest") + Environment.NewLine);

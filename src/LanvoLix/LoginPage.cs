@@ -7,7 +7,6 @@ using LanvoLix.MAUI.App.Utilities;
 
 namespace LanvoLix
 {
-    using LanvoLix.MAUI.App.Models;
     using LanvoLix.MAUI.App.Services;
     using CommunityToolkit.Mvvm.Messaging;
 

@@ -11,7 +11,6 @@ using Microsoft.Maui.Storage;
 using LanvoLix.Security;
 using LanvoLix.Services;
 using LanvoLixApp.Model;
-using SolroLia.Authentication;
 using SolroLia.Models;
 using SolroLia.Views;
 using Syncfusion.Maui.DataSource.Extensions;
@@ -113,8 +112,9 @@ namespace LanvoLix
                 }
                 if (organisation.DemoOrganisation)
                 {
-                    _loginManager.Logoff();
+                    // The demo account keeps its session and opens the demo menu.
                     LoadPages(GetAllLogOutMenuItems());
+                    SetCurrentItem(MenuItemType.Demo);
                 }
                 else
                 {

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using System.Collections.ObjectModel;
 using System.Text;
 
@@ -434,7 +435,7 @@ namespace LanvoLix
             materialsEntry.MaterialUnitId = GetSelectedMaterial();
             // Only the calendar day is kept; the time part is forced to midnight, so an entry
             // picked at any hour on 3 March is sent as 3 March 00:00:00.
-            materialsEntry.Date = new DateTime(datePicker.Date.Year, datePicker.Date.Month, datePicker.Date.Day, 0, 0, 0, 0);
+            materialsEntry.Date = datePicker.Date.Value.Date;
             materialsEntry.Amount = Convert.ToDecimal(amountEntry.Text);
 
             // With costs disabled the stored costs are kept as they were, while a new entry gets
@@ -482,9 +483,7 @@ namespace LanvoLix
             return  new LanvoLixApp.Model.MaterialsEntry
             {
                 Id = Guid.NewGuid(),
-                Date = new DateTime(datePicker.Date.Year,
-                                                datePicker.Date.Month,
-                                                datePicker.Date.Day, 0, 0, 0, 0),
+                Date = datePicker.Date.Value.Date,
                 MaterialUnitId = GetSelectedMaterial(),
                 ParentProjectId = parentProjectId,
                 ProjectId = projectId,
@@ -598,7 +597,7 @@ namespace LanvoLix
         #region Public Methods
 
         // Expose the selected date from the DatePicker in a public property
-        public DateTime SelectedDate => datePicker.Date;
+        public DateTime SelectedDate => datePicker.Date.Value;
         #endregion
 
         bool FilterEnabled()

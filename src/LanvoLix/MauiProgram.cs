@@ -2,10 +2,10 @@ using System.Diagnostics;
 using System.Net;
 using CommunityToolkit.Maui;
 using LanvoLix.Services;
-using Syncfusion.Licensing;
 using Syncfusion.Maui.Core.Hosting;
 using Sentry.Maui;
 using LanvoLix.MAUI.App.Utilities;
+using Microsoft.Extensions.Logging;
 
 #if ANDROID
 using Microsoft.Maui.Platform;
@@ -17,6 +17,17 @@ namespace LanvoLix;
 public static class MauiProgram
 {
     public static IServiceProvider AppServices { get; private set; }
+
+    /// <summary>
+    /// Called by the platform launchers: apiBase is the backend's address, useBasicAuthentication
+    /// sends the user's credentials on every call instead of a bearer token.
+    /// </summary>
+    public static MauiApp CreateMauiApp(Uri apiBase, bool useBasicAuthentication, ILogger<App> logger, ILogger<App> startupLogger)
+    {
+        App.ApiUrl = apiBase.ToString().TrimEnd('/');
+        App.UseBasicAuthentication = useBasicAuthentication;
+        return CreateMauiApp();
+    }
 
     public static MauiApp CreateMauiApp()
     {

@@ -6,7 +6,6 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
-using LanvoLixApp.Presentation;
 using LanvoLixApp.UIComponents;
 
 namespace LanvoLix;

@@ -461,7 +461,7 @@ public class SettingsPage : LanvoLixBasePage
         else
         {
             this.selectTimeIntervalMode.IsToggled = false;
-            Preferences.Set("TimeIntervalMode", "15MinInterval");
+            Preferences.Set("TimeIntervalMode", "DefaultInterval");
         }
     }
 

@@ -19,7 +19,7 @@ namespace LanvoLix
         private GlobalTimerState state = new GlobalTimerState();
         private List<Services.Project> projects;
         private List<Services.Project> parentProjects;
-        private List<Services.Activity> activities;
+        private List<Models.Activity2> activities;
         private Picker projectPicker;
         private Picker parentProjectPicker;
         private Label progressLabel;

@@ -1,6 +1,7 @@
 using CommunityToolkit.Maui;
 using Foundation;
 using Microsoft.Extensions.Logging.Abstractions;
+using LanvoLix;
 using UIKit;
 
 namespace LanvoLixApp;

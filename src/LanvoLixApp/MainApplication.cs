@@ -2,6 +2,7 @@ using Android.App;
 using Android.Runtime;
 using CommunityToolkit.Maui;
 using Microsoft.Extensions.Logging.Abstractions;
+using LanvoLix;
 using Syncfusion.Licensing;
 
 namespace LanvoLixApp

@@ -1,6 +1,4 @@
 using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using Newtonsoft.Json;
 using LanvoLix.MAUI.App.Model;
 using LanvoLix.MAUI.App.Utilities;

@@ -1,9 +1,6 @@
 using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using Newtonsoft.Json;
 using LanvoLix.MAUI.App.Utilities;
-using LanvoLix.MAUI.App.ViewModels;
 using LanvoLix.Services.Input;
 using Sentry;
 using System.Net.Http.Headers;

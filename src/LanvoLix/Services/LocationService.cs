@@ -1,9 +1,8 @@
 using CommunityToolkit.Maui;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using Newtonsoft.Json;
 using LanvoLix.MAUI.App.Model;
 using LanvoLix.MAUI.App.Utilities;
+using Location = LanvoLix.MAUI.App.Model.Location;
 
 namespace LanvoLix.Services;
 

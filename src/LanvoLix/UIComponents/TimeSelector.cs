@@ -1,5 +1,3 @@
-using CommunityToolkit.Maui.Converters;
-using CommunityToolkit.Maui.Layouts;
 using LanvoLix.MAUI.App.Utilities;
 using LanvoLixApp.Model;
 using LanvoLixApp.Utilities;

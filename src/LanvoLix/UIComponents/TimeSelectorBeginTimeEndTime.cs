@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Views;
 using LanvoLix.MAUI.App.Utilities;
 using LanvoLixApp.Model;
 using LanvoLixApp.Utilities;
@@ -61,12 +60,12 @@ public class TimeSelectorBeginTimeEndTime : ContentView
                 // nearest quarter: 10:07 becomes 10:00 and 10:08 becomes 10:15.
                 startTime.TimeSelected += (s, e) =>
                 {
-                    var rounded15 = TimeSpan.FromMinutes(Math.Round(e.NewTime.TotalMinutes / 15.0) * 15.0);
+                    var rounded15 = TimeSpan.FromMinutes(Math.Round(e.NewTime.Value.TotalMinutes / 15.0) * 15.0);
                     startTime.Time = rounded15;
                 };
                 endTime.TimeSelected += (s, e) =>
                 {
-                    var rounded15 = TimeSpan.FromMinutes(Math.Round(e.NewTime.TotalMinutes / 15.0) * 15.0);
+                    var rounded15 = TimeSpan.FromMinutes(Math.Round(e.NewTime.Value.TotalMinutes / 15.0) * 15.0);
                     endTime.Time = rounded15;
                 };
             }
@@ -283,7 +282,7 @@ public class TimeSelectorBeginTimeEndTime : ContentView
         {
             if (this.startTime != null!)
             {
-                return this.startTime.Time;
+                return this.startTime.Time ?? TimeSpan.Zero;
             }
         }
         // Zero is returned when the matching picker has not been built yet.
@@ -303,7 +302,7 @@ public class TimeSelectorBeginTimeEndTime : ContentView
         {
             if (this.endTime != null!)
             {
-                return this.endTime.Time;
+                return this.endTime.Time ?? TimeSpan.Zero;
             }
         }
         return TimeSpan.Zero;

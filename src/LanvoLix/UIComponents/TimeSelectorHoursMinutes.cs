@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;

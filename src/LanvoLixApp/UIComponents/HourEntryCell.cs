@@ -160,7 +160,7 @@ public class HourEntryCell : ContentView
 
         amountLbl.HorizontalOptions = LayoutOptions.End;
         // Amount goes in column 1, row 0, beside the details stack that defaults to column 0.
-        headGrid.Children.Add(amountLbl, 1, 0);
+        headGrid.Add(amountLbl, 1, 0);
 
         // Set the content of the ContentView
         Content = headGrid;

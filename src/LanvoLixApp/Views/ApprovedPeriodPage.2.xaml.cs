@@ -2,17 +2,12 @@ using LanvoLix.Models;
 using LanvoLixApp.UIComponents;
 using LanvoLixApp.Utilities;
 using LanvoLixApp.Model;
-using LanvoLixApp.ViewModels;
 using System.Diagnostics;
-using LanvoLix.MAUI.Core.APIs;
-using LanvoLix.Trans;
 
 namespace LanvoLixApp.Views;
 
 public partial class ApprovedPeriodPage : LanvoLixBasePage
 {
-    ApprovedPeriodViewModel _model;
-
     /// <summary>
     /// These fields are assigned only in InitializeComponent; the null! initializers rely on the
     /// constructor calling it first.
@@ -26,43 +21,6 @@ public partial class ApprovedPeriodPage : LanvoLixBasePage
     Button ApproveUserButton = null!;
     Button ModifyHours = null!;
     Button Back = null!;
-
-    public ApprovedPeriodPage(ApprovedPeriodViewModel model)
-    {
-        InitializeComponent();
-        _model = model;
-        BindingContext = model;
-        // InitializeComponent must run first: it creates every control these bindings target, and
-        // the fields stay null until then.
-        LabelPeriod.SetBinding(Label.TextProperty,
-                     new Binding(".",
-                         converter: Converters["ApproveHours"],
-                         converterParameter: "ApproveHours"));
-        LabelUserName.SetBinding(Label.TextProperty,
-            new Binding(".", converter: Converters["NameHeader"], converterParameter: "NameHeader"));
-        LabelTotalText.SetBinding(Label.TextProperty,
-            new Binding(".", converter: Converters["Total"], converterParameter: "Total"));
-        LabelProjectTotalTime.SetBinding(Label.TextProperty,
-            new Binding(".", converter: Converters["Approved"], converterParameter: "Approved"));
-        ApproveUserButton.SetBinding(Button.TextProperty,
-                     new Binding(".",
-                         converter: Converters["Approve"],
-                         converterParameter: "Approve"));
-
-        ApproveUserButton.Style = (Style)Application.Current!.Resources["ButtonStyle"];
-
-        ModifyHours.SetBinding(Button.TextProperty,
-                     new Binding(".",
-                         converter: Converters["UpdateHours"],
-                         converterParameter: "UpdateHours"));
-
-        ModifyHours.Style = (Style)Application.Current!.Resources["ButtonStyle"];
-        Back.SetBinding(Button.TextProperty, new Binding(".",
-            converter: Converters["L10n"],
-            converterParameter: "BackToPeriods"));
-        Back.Style = (Style)Application.Current!.Resources["ButtonStyle"];
-
-    }
 
     /// <summary>
     /// Builds the page in code. Rows: title, period, separator, the employee list (which takes the
@@ -223,41 +181,5 @@ public partial class ApprovedPeriodPage : LanvoLixBasePage
         root.Add(Back, 0, 5);
 
         Content = root;
-    }
-
-    private void UsersForApproval_SelectionChanged(object? sender, SelectionChangedEventArgs e)
-    {
-        // The next page is given a clone of the selected item rather than the listed instance.
-        UserListItem user = (UserListItem)e.CurrentSelection[0];
-        Debug.WriteLine($"User {user.FirstName} selected for approval");
-        Navigation.PushAsync(new ApproveDeletePage(_model, (UserListItem)user.Clone()));
-
-    }
-    private void ApproveUserButton_Clicked(object? sender, EventArgs e)
-    {
-        // Only shows a localized confirmation; no approval call is made here.
-        NotificationBar.ShowNotification(TranslationSource.Instance["UserApproved"], false);
-    }
-
-    private void Back_Clicked(object? sender, EventArgs args) 
-    {
-        // The navigation task is discarded, so the handler returns without awaiting the pop.
-        _ = Navigation.PopAsync();
-    } 
-    private void ModifyHours_Clicked(object? sender, EventArgs e) 
-    {
-        ApprovedPeriodViewModel model = (ApprovedPeriodViewModel)BindingContext;
-        ErrorDatabase.LogMessage("Modifying hours");
-        // The period is rebuilt from the selected period's year, month and half-month. ApproveNav
-        // and _period must already be set.
-        var task = GetHoursForPeriod(model.ApproveNav!.PersonnelId, new Period(model._period!.ApprovalYear, model._period.ApprovalMonth, model._period.ApprovalHalfMonth));
-        // Blocks until the hours are loaded, because the chart page takes the result in its
-        // constructor.
-        task.Wait();
-
-        Navigation.PushAsync(new UserHoursChartPage(task.Result , new Period(model!._period!.ApprovalYear, model._period.ApprovalMonth, model._period.ApprovalHalfMonth)
-            , TranslationSource.Instance,FontManager.Instance!,true
-        ));
-
     }
 }

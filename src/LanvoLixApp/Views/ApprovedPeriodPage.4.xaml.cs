@@ -8,8 +8,24 @@ namespace LanvoLixApp.Views
 {
 	public partial class ApprovedPeriodPage : LanvoLixBasePage
 	{
+		private object LoadUserItemTemplate() => new UserListItemTemplate { root = this }.LoadDataTemplate();
+
+		private sealed class ParentProjectTemplate
+		{
+			internal object root;
+			internal object LoadDataTemplate() => ((ApprovedPeriodPage)root).CreateParentProjectTemplateContent();
+		}
+
+		private sealed class ProjectTemplate
+		{
+			internal object root;
+			internal object LoadDataTemplate() => ((ApprovedPeriodPage)root).CreateProjectTotalTemplate();
+		}
+
 		private sealed partial class UserListItemTemplate
 		{
+			internal object root;
+
 			/// <summary>
 			/// Builds one user row: a header with name, contract hours, total time and approval
 			/// tick, then the hidden totals, then a 1-unit separator.

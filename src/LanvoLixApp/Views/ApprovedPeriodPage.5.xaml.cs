@@ -42,10 +42,10 @@ public partial class ApprovedPeriodPage : global::LanvoLixApp.UIComponents.Lanvo
             Orientation = StackOrientation.Horizontal,
         };
         subProjectsLayout.SetBinding(BindableLayout.ItemsSourceProperty, nameof(ParentProjectTotal.SubProjects));
-        // Each sub-project item is built by CreateSubProjectTemplateContent; the layout
+        // Each sub-project item is built by CreateProjectTotalTemplate; the layout
         // regenerates its children whenever the bound SubProjects collection is replaced or, if
         // observable, changed. An empty or null collection yields no children.
-        BindableLayout.SetItemTemplate(subProjectsLayout, new DataTemplate(CreateSubProjectTemplateContent));
+        BindableLayout.SetItemTemplate(subProjectsLayout, new DataTemplate(CreateProjectTotalTemplate));
 
         var rootLayout = new StackLayout
         {

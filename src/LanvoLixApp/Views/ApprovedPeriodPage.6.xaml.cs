@@ -1,12 +1,10 @@
 namespace LanvoLixApp.Views;
 
 using CommunityToolkit.Mvvm.Messaging;
-using LanvoLixApp.Extensions;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using LanvoLixApp.Model;
 using LanvoLixApp.UIComponents;
-using LanvoLixApp.ViewModels;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ApprovedPeriodPage : LanvoLixBasePage
@@ -58,7 +56,7 @@ public partial class ApprovedPeriodPage : LanvoLixBasePage
         activitiesLayout.SetBinding(BindableLayout.ItemsSourceProperty, nameof(ProjectTotal.Activities));
         // Repeats the activity template once per item in Activities. An empty list leaves just the
         // header row.
-        BindableLayout.SetItemTemplate(activitiesLayout, new DataTemplate(CreateActivityTotalTemplate));
+        BindableLayout.SetItemTemplate(activitiesLayout, CreateActivityTotalTemplate());
         projectLayout.Children.Add(activitiesLayout);
 
         return projectLayout;

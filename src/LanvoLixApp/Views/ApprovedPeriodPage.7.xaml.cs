@@ -4,12 +4,8 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using System.Linq;
 using LanvoLixApp.Model;
-using LanvoLixApp.Views.View_Models;
-using LanvoLixApp.Views.Validators;
-using LanvoLixApp.BusinessObjects.Client_Objects;
 using Microsoft.Maui.Storage;
 using Sentry;
-using LanvoLixApp.ClientCore.Services;
 using LanvoLixApp.UIComponents;
 
 namespace LanvoLixApp.Views;
@@ -64,51 +60,4 @@ public partial class ApprovedPeriodPage : LanvoLixBasePage
         });
     }
 
-    private void OnExpandCollapseClicked(object sender, TappedEventArgs e)
-    {
-        // Only a label bound to an ActivityTotal changes expansion state; any other tap just flips
-        // the icon.
-        if (sender is Label label && label.BindingContext is ActivityTotal activityGroup)
-        {
-            if (selectedActivities == null)
-            {
-                selectedActivities = new HashSet<ActivityTotal>();
-            }
-
-            var iconLabel = (e.Parameter as Label);
-            // Membership in selectedActivities marks a group as expanded, so each tap toggles it
-            // and the icon follows.
-            if (selectedActivities.Contains(activityGroup))
-            {
-                selectedActivities.Remove(activityGroup);
-                iconLabel.Text = "\ue0dc"; // Expand icon
-            }
-            else
-            {
-                selectedActivities.Add(activityGroup);
-                iconLabel.Text = "\ue709"; // Collapse icon
-            }
-
-            // Update the activity collection view's ItemsSource
-            ActivityCollectionView.ItemsSource = ActivityTotals.ToList();
-        }
-        else
-        {
-            if (e.Parameter is Label lbl)
-            {
-                // Only the two known glyphs are swapped; any other text is left as it is.
-                if (lbl.Text == "\ue0dc")
-                {
-                    lbl.Text = "\ue709"; // Collapse icon
-                }
-                else if (lbl.Text == "\ue709")
-                {
-                    lbl.Text = "\ue0dc"; // Expand icon
-                }
-            }
-
-            // ToList hands the view a new list instance, so it rebuilds its rows.
-            ActivityCollectionView.ItemsSource = ActivityTotals.ToList();
-        }
-    }
 }

@@ -1,6 +1,3 @@
-using Syncfusion.Maui.DataSource;
-using Syncfusion.Maui.DataSource.Extensions;
-using Syncfusion.Maui.Picker;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Devices;
@@ -22,15 +19,13 @@ namespace LanvoLixApp.Views
 
 
         /// <summary>
-        /// Builds the completed-periods page; the XAML components must exist before platform
-        /// styling runs, since the styling step comes after them.
+        /// Builds the completed-periods page in code; the list's selection binds to the view model.
         /// </summary>
         public CompletedPeriodPage()
         {
             InitializeComponent();
 
-            // Runs after InitializeComponent so the controls it styles are already created.
-            SetupDevicePlatformStyling();
+            BindingContext = new CompletedPeriodViewModel();
 
         }
 

@@ -2,13 +2,9 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
-using LanvoLix.Interfaces;
 using LanvoLix.Models;
 using LanvoLixApp.UIComponents;
 using LanvoLixApp.Utilities;
-using LanvoLixApp.ViewModels.CompletedPeriodManagement;
-using LanvoLixApp.ViewModels.Navigation;
-using Syncfusion.Maui.Inputs;
 
 namespace LanvoLixApp.Views
 {
@@ -67,12 +63,12 @@ namespace LanvoLixApp.Views
 			var parentProjectsLayout = new StackLayout { Spacing = 0 };
 			Grid.SetColumn(parentProjectsLayout, 0);
 			parentProjectsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("ParentProjects"));
-			BindableLayout.SetItemTemplate(parentProjectsLayout, new DataTemplate(LoadParentProjectTemplate));
+			BindableLayout.SetItemTemplate(parentProjectsLayout, new DataTemplate(LoadParentProjectTotalTemplate));
 
 			var projectsLayout = new StackLayout { Spacing = 0 };
 			Grid.SetColumn(projectsLayout, 0);
 			projectsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Projects"));
-			BindableLayout.SetItemTemplate(projectsLayout, new DataTemplate(LoadProjectTemplate));
+			BindableLayout.SetItemTemplate(projectsLayout, new DataTemplate(LoadProjectTotalTemplate));
 
 			var gridHoursTotal = new Grid
 			{

@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using LanvoLixApp.Controllers;
 using LanvoLixApp.Model;
 using LanvoLixApp.UIComponents;
 
@@ -37,9 +36,9 @@ public partial class CompletedPeriodPage : LanvoLixBasePage
             Orientation = StackOrientation.Vertical
         };
         subProjectList.SetBinding(BindableLayout.ItemsSourceProperty, nameof(ParentProjectTotal.SubProjects));
-        // Each sub-project row comes from LoadSubProjectTotalTemplate, and the layout makes one
+        // Each sub-project row comes from LoadProjectTotalTemplate, and the layout makes one
         // child per item in SubProjects.
-        BindableLayout.SetItemTemplate(subProjectList, new DataTemplate(LoadSubProjectTotalTemplate));
+        BindableLayout.SetItemTemplate(subProjectList, new DataTemplate(LoadProjectTotalTemplate));
 
         return new StackLayout
         {

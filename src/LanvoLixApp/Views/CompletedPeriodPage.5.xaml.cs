@@ -1,7 +1,5 @@
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using LanvoLix.DTO.v1;
-using LanvoLix.Infrastructure.v1;
 using Microsoft.Maui;
 using Microsoft.Maui.Storage;
 using LanvoLixApp.Model;
@@ -9,17 +7,8 @@ using LanvoLixApp.UIComponents;
 
 namespace LanvoLixApp.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class CompletedPeriodPage : LanvoLixBasePage
 {
-    public CompletedPeriodPage()
-    {
-        InitializeComponent();
-        // The page binds to the same view model instance that it keeps in
-        // CompletedPeriodViewModel, so both refer to one object.
-        BindingContext = CompletedPeriodViewModel = new CompletedPeriodViewModel(Navigation);
-    }
-
     private static DataTemplate CreateActivityTotalTemplate()
     {
         // The factory runs for every row it builds, so each activity gets its own labels and no

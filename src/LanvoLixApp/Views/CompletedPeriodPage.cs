@@ -56,14 +56,14 @@ namespace LanvoLixApp.Views
 
             projectTotalLayout.Children.Add(headerLayout);
 
-            // Each activity is rendered by LoadActivityTotalTemplate. An empty Activities list
+            // Each activity is rendered by CreateActivityTotalTemplate. An empty Activities list
             // shows nothing below the header.
             var activitiesLayout = new StackLayout
             {
                 Orientation = StackOrientation.Vertical
             };
             activitiesLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding(nameof(ProjectTotal.Activities)));
-            BindableLayout.SetItemTemplate(activitiesLayout, new DataTemplate(LoadActivityTotalTemplate));
+            BindableLayout.SetItemTemplate(activitiesLayout, CreateActivityTotalTemplate());
             projectTotalLayout.Children.Add(activitiesLayout);
 
             return projectTotalLayout;

@@ -3,7 +3,9 @@ using LanvoLix.Models;
 using LanvoLixApp.Model;
 using LanvoLixApp.UIComponents;
 using LanvoLixApp.Utilities;
-using Syncfusion.Maui.DataSource;
+using LanvoLix;
+using LanvoLix.Services;
+using System.Collections.ObjectModel;
 
 namespace LanvoLixApp.Views;
 
@@ -15,20 +17,34 @@ public partial class CompletedPeriodPage : LanvoLixBasePage
     private Label PeriodText;
     private Label LabelTotalText;
     private Button CompleteButton;
+    private CompletedPeriodListItem lastItemSelected;
 
-    public CompletedPeriodPage()
+    /// <summary>
+    /// Reloads the user's periods every time the page appears.
+    /// </summary>
+    protected override async void OnAppearing()
     {
-        InitializeComponent();
-        BindingContext = Vm = new CompletedPeriodViewModel(this, User.Instance.TimePeriods);
+        base.OnAppearing();
+        await GetPeriods();
     }
 
-    protected override async void OnAppearing()
-    {   
-        // Last() throws on an empty TimePeriods, and it runs before InitializePage, so an empty
-        // list fails before the page is initialised.
-        CompletedPeriods.ScrollTo(User.Instance.TimePeriods.Last(), null, ScrollToPosition.Center);
-        await InitializePage(Vm);
-        
+    private async Task GetPeriods()
+    {
+        var periods = (await new CompletePeriodService().GetPeriodList()).Select(p => new CompletedPeriodListItem
+        {
+            Id = p.Id,
+            PeriodId = p.PeriodId,
+            Comment = p.Comment,
+            StartDate = p.StartDate,
+            EndDate = p.EndDate,
+            TotalHours = p.TotalHours?.ToString(),
+            ParentProjects = p.ParentProjects,
+            Projects = p.Projects,
+            Completed = p.IsPeriodCompleted
+        }).OrderByDescending(i => i.StartDate);
+
+        lastItemSelected = null;
+        CompletedPeriods.ItemsSource = new ObservableCollection<CompletedPeriodListItem>(periods);
     }
 
     /// <summary>
@@ -86,7 +102,7 @@ public partial class CompletedPeriodPage : LanvoLixBasePage
             HorizontalOptions = LayoutOptions.Fill,
             SelectionMode = SelectionMode.Single,
             Header = header,
-            ItemTemplate = new DataTemplate(LoadPeriodItemTemplate)
+            ItemTemplate = new DataTemplate(LoadCompletedPeriodTemplate)
         };
         CompletedPeriods.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedItem", BindingMode.TwoWay));
         CompletedPeriods.SelectionChanged += CompletedPeriods_SelectionChanged;
@@ -145,17 +161,27 @@ public partial class CompletedPeriodPage : LanvoLixBasePage
         return null;
     }
 
-    private void CompleteButton_Clicked(object? sender, EventArgs e)
+    private async void CompleteButton_Clicked(object? sender, EventArgs e)
     {
-        Vm.CompletePeriodCommand.Execute(null);
+        // Completes the selected period, or reopens it when it is already completed.
+        if (CompletedPeriods.SelectedItem is CompletedPeriodListItem selectedItem)
+        {
+            var service = new CompletePeriodService();
+            if (selectedItem.Completed)
+                await service.UnComplete(selectedItem.PeriodId);
+            else
+                await service.Complete(selectedItem.PeriodId);
+
+            await GetPeriods();
+        }
+        else
+        {
+            await DisplayAlert(L10n.Localize("MarkPeriodAsCompleted"), L10n.Localize("ValidatePeriod"), "OK");
+        }
     }
 
     void CompletedPeriods_SelectionChanged(object? sender, Microsoft.Maui.Controls.SelectionChangedEventArgs e)
     {
-        // The flag is cleared first, so it stays false when the selection is empty or is not a
-        // CompletedPeriodListItem.
-        Vm.IsCompletedPeriodSelected = false;
-
         if (e.CurrentSelection.FirstOrDefault() == null)
             return;
 
@@ -164,9 +190,11 @@ public partial class CompletedPeriodPage : LanvoLixBasePage
         if (selectedDate == null)
             return;
 
-        Vm?.CurrenCompletedPeriodListItemChangedCommand?.Execute(selectedDate);
+        // Only the selected row shows its project totals.
+        if (lastItemSelected != null && lastItemSelected != selectedDate)
+            lastItemSelected.IsSelected = false;
 
-        // Set to true only after the view model has been given the new item.
-        Vm.IsCompletedPeriodSelected = true;
+        selectedDate.IsSelected = true;
+        lastItemSelected = selectedDate;
     }
 }

@@ -44,8 +44,8 @@ public partial class CostsOverviewPage : LanvoLixBasePage
         try
         {
             string userId = Preferences.Default.Get("UserId", "");
-            DateTime startDate = StartDatePicker.Date;
-            DateTime endDate = EndDatePicker.Date;
+            DateTime startDate = StartDatePicker.Date ?? DateTime.Today;
+            DateTime endDate = EndDatePicker.Date ?? DateTime.Today;
 
             var report = new ReportService();
 

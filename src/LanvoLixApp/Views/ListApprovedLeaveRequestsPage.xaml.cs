@@ -51,7 +51,7 @@ public partial class ListApprovedLeaveRequestsPage : LanvoLixBasePage
         // This must run before RefreshList, because RefreshList reads ViewModel.SelectedUser.Id,
         // which is only set once the picker has a selection.
         await configureUserAndDatePickers();
-        LeaveRequests.SetBinding(ItemsView.SelectedItemProperty, "SelectedLeaveRequest");
+        LeaveRequests.SetBinding(SelectableItemsView.SelectedItemProperty, "SelectedLeaveRequest");
         await RefreshList();
     }
 
@@ -106,7 +106,7 @@ public partial class ListApprovedLeaveRequestsPage : LanvoLixBasePage
     private async Task RefreshList()
     {
 
-        var leaveRequestListItems = (await new ApprovalService().GetApprovedLeaveRequests(StartDatePicker.Date, EndDatePicker.Date, ViewModel.SelectedUser.Id))
+        var leaveRequestListItems = (await new ApprovalService().GetApprovedLeaveRequests(StartDatePicker.Date.Value, EndDatePicker.Date.Value, ViewModel.SelectedUser.Id))
                            .Select(lr => new LeaveRequestListItem
                            {
                                Id = lr.Id,

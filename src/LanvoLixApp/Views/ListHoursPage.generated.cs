@@ -5,7 +5,13 @@ namespace LanvoLixApp.Views {
     public partial class ListHoursPage : global::LanvoLixApp.UIComponents.LanvoLixBasePage {
         
         private sealed partial class hw {
-            
+
+            private readonly ListHoursPage root;
+
+            public hw(ListHoursPage root) {
+                this.root = root;
+            }
+
             internal object LoadDataTemplate() {
                 var cell = new global::LanvoLixApp.UIComponents.HourEntryCell();
                 var separator = new global::Microsoft.Maui.Controls.BoxView();

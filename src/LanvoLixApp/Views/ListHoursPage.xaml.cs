@@ -1,17 +1,218 @@
-using CommunityToolkit.Maui.Converters;
-using CommunityToolkit.Maui.Views;
 using EzPasswordValidator.Checks;
-using Microsoft.Extensions.Caching.Memory;
 using LanvoLix;
 using LanvoLix.Services;
 using LanvoLixApp.Model;
 using LanvoLixApp.UIComponents;
+using LanvoLixApp.Utilities;
+using LanvoLix.MAUI.App.Services.Messages;
+using LanvoLix.MAUI.App.Utilities;
+using LanvoLix.Models;
+using CommunityToolkit.Mvvm.Messaging;
+using SolroLia.Models;
 using System.Collections.Concurrent;
+using System.Net;
 
 namespace LanvoLixApp.Views;
 
 public partial class ListHoursPage : LanvoLixBasePage
 {
+    HoursEntryPageViewModel ViewModel;
+    string userId;
+    List<HoursEntry> hourEntries = new List<HoursEntry>();
+    /// <summary>
+    /// True when a manager edits the hours of another user (opened from hour approval).
+    /// </summary>
+    bool UpdateAnotherUser;
+    readonly bool demoMode;
+    Project? selectedParentProjectFilter;
+    Project? selectedProjectFilter;
+    readonly SemaphoreSlim _refreshLock = new SemaphoreSlim(1, 1);
+    bool _refreshPending;
+    bool inApprovedPeriod;
+    /// <summary>
+    /// The days of the listed entries that lie in an approved period; their entries are locked.
+    /// </summary>
+    HashSet<DateTime> approvedDates = new HashSet<DateTime>();
+
+    /// <summary>
+    /// The hours of the signed-in user, or in demo mode those of the demo account.
+    /// </summary>
+    public ListHoursPage(bool demoMode)
+    {
+        this.demoMode = demoMode;
+        Initialize();
+    }
+
+    /// <summary>
+    /// The hours of another user within an approval period, for a manager.
+    /// </summary>
+    public ListHoursPage(UserListItem user, DateTime startDate, DateTime endDate)
+    {
+        UpdateAnotherUser = true;
+        userId = user.Id.ToString();
+        Initialize();
+        UserName.Text = WebUtility.HtmlDecode(user.UserName);
+        StartDatePicker.Date = startDate;
+        EndDatePicker.Date = endDate;
+    }
+
+    void Initialize()
+    {
+        InitializeComponent();
+        ViewModel = new HoursEntryPageViewModel();
+        BindingContext = ViewModel;
+        HourEntriesCollectionView.ItemTemplate = new DataTemplate(() => new hw(this).LoadDataTemplate());
+        Back.IsVisible = UpdateAnotherUser;
+        Timer.IsVisible = !UpdateAnotherUser;
+        DemoWarning.IsVisible = demoMode;
+
+        // A begin/end save and the timer send PoppedMessage, an hours save sends HourEntrySavedMessage.
+        WeakReferenceMessenger.Default.Register<PoppedMessage>(this, async (r, m) => await RefreshHourEntriesAsync());
+        WeakReferenceMessenger.Default.Register<HourEntrySavedMessage>(this, async (r, m) => await RefreshHourEntriesAsync());
+
+        ProjectPicker.SelectionChanged += ProjectPicker_SelectionChanged;
+        ParentProjectPicker.SelectionChanged += ParentProjectPicker_SelectionChanged;
+    }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+
+        if (demoMode && !await LoginManager.IsLoggedInAsync())
+        {
+            await LoginManager.Login("admin@demo.example", "<demo-password>");
+        }
+        if (!UpdateAnotherUser)
+        {
+            userId = Preferences.Default.Get("UserId", "");
+        }
+
+        var org = await OrgCtx.GetAsync();
+        // Returning from an entry page keeps the chosen filter.
+        if (selectedProjectFilter == null && selectedParentProjectFilter == null)
+        {
+            if (org.SubprojectsEnabled)
+            {
+                ProjectPicker.Placeholder = L10n.Localize("SelectSubProject");
+                ParentProjectPicker.Placeholder = L10n.Localize("SelectProject");
+                ViewModel.ParentProjects = DecodeNames(await new ProjectService().GetParentProjects());
+                ParentProjectPicker.ItemsSource = ViewModel.ParentProjects;
+            }
+            else
+            {
+                ProjectPicker.Placeholder = L10n.Localize("SelectProject");
+                ParentProjectPicker.IsVisible = false;
+                ViewModel.Projects = DecodeNames(await new ProjectService().GetProjects());
+                ProjectPicker.ItemsSource = ViewModel.Projects;
+            }
+        }
+
+        await toggleApprovedPeriodWarning();
+        await RefreshHourEntriesAsync();
+    }
+
+    static List<Project> DecodeNames(List<Project> projects)
+    {
+        foreach (var project in projects)
+        {
+            project.Name = WebUtility.HtmlDecode(project.Name);
+        }
+        return projects;
+    }
+
+    private async void ParentProjectPicker_SelectionChanged(object sender, EventArgs e)
+    {
+        ViewModel.SelectedParentProject = ParentProjectPicker.SelectedItem as Project;
+        ViewModel.SelectedProject = null;
+        ViewModel.Projects = ViewModel.SelectedParentProject == null
+            ? new List<Project>()
+            : DecodeNames(await new ProjectService().GetSubProjects(ViewModel.SelectedParentProject.Id));
+        ProjectPicker.ItemsSource = ViewModel.Projects;
+        await RefreshHourEntriesAsync();
+    }
+
+    private async void ProjectPicker_SelectionChanged(object sender, EventArgs e)
+    {
+        ViewModel.SelectedProject = ProjectPicker.SelectedItem as Project;
+        ProjectDescription.Text = ViewModel.SelectedProject?.Description;
+        await RefreshHourEntriesAsync();
+    }
+
+    bool ProjectFilterEnabled()
+    {
+        return Preferences.Default.ContainsKey("ProjectFilterMode") && Preferences.Default.Get("ProjectFilterMode", string.Empty) == "FilterEnabled";
+    }
+
+    /// <summary>
+    /// A range that touches an approved period cannot be changed: the warning shows and the buttons are disabled.
+    /// </summary>
+    private async Task toggleApprovedPeriodWarning()
+    {
+        inApprovedPeriod = await new HoursEntryService().DateRangeIsInApprovedPeriod(StartDatePicker.Date.Value, EndDatePicker.Date.Value, userId);
+
+        ApprovalPeriodClosed.IsVisible = inApprovedPeriod;
+        AddHoursEntry.IsEnabled = !inApprovedPeriod;
+        ModifyHoursEntry.IsEnabled = !inApprovedPeriod;
+        DeleteHoursEntry.IsEnabled = !inApprovedPeriod;
+    }
+
+    /// <summary>
+    /// Loads the entries of the date range, filtered on the chosen (parent) project, and their total.
+    /// </summary>
+    private async Task GetHourEntriesAsync()
+    {
+        LoadingIndicator.IsVisible = LoadingIndicator.IsRunning = true;
+        try
+        {
+            var entries = await new HoursEntryService().GetHoursEntriesForPeriod(userId, StartDatePicker.Date.Value, EndDatePicker.Date.Value);
+
+            if (ViewModel.SelectedParentProject != null)
+                entries = entries.Where(x => x.ParentProjectId == ViewModel.SelectedParentProject.Id).ToList();
+            if (ViewModel.SelectedProject != null)
+                entries = entries.Where(x => x.ProjectId == ViewModel.SelectedProject.Id).ToList();
+
+            var dates = new HashSet<DateTime>();
+            if (inApprovedPeriod)
+            {
+                foreach (var date in entries.Select(x => x.Date.Date).Distinct())
+                {
+                    if (await new HoursEntryService().IsInApprovedPeriod(date, userId))
+                        dates.Add(date);
+                }
+            }
+            approvedDates = dates;
+
+            hourEntries = entries;
+            HourEntriesCollectionView.SelectedItem = null;
+            HourEntriesCollectionView.ItemsSource = hourEntries;
+
+            var total = TimeCalculation.SumHourEntries(hourEntries);
+            TotalHoursValue.Text = total.Hours.ToString().PadLeft(2, '0') + ":" + total.Minutes.ToString().PadLeft(2, '0');
+        }
+        finally
+        {
+            LoadingIndicator.IsVisible = LoadingIndicator.IsRunning = false;
+        }
+    }
+
+    /// <summary>
+    /// An entry on a day of an approved period is locked.
+    /// </summary>
+    HourEntryAuthorizationStatus HourEntrySelectedAuthorizationStatus()
+    {
+        return HourEntriesCollectionView.SelectedItem is HoursEntry entry && approvedDates.Contains(entry.Date.Date)
+            ? HourEntryAuthorizationStatus.Approved
+            : HourEntryAuthorizationStatus.Open;
+    }
+
+    /// <summary>
+    /// No endpoint takes a submission, so the type only names what DateHoursEntry shows.
+    /// </summary>
+    Task SetHourEntryAuthorizationTypeAsync(string authorizationType)
+    {
+        return Task.CompletedTask;
+    }
+
     /// <summary>
     /// Returns Guid.Empty when no project is chosen. This callers treat as "no project".
     /// </summary>
@@ -152,7 +353,7 @@ public partial class ListHoursPage : LanvoLixBasePage
 
     async void Timer_Clicked(object sender, EventArgs e)
     {
-        await Shell.Current.GoToAsync(nameof(TimerPage));
+        await ((AppShell)Shell.Current).ShowMenuItem(MenuItemType.Timer);
     }
 
     private async void Back_Clicked(object sender, EventArgs e)

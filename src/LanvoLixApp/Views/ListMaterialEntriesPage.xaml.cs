@@ -25,6 +25,7 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
     public ListMaterialEntriesPage()
     {
         InitializeComponent();
+        MaterialEntries.ItemTemplate = new DataTemplate(LoadDataTemplate);
 
         ViewModel = new();
         BindingContext = ViewModel;
@@ -337,7 +338,7 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
             if (await DisplayAlert(L10n.Localize("DeleteMaterialsEntry"), L10n.Localize("DeleteMaterialsEntryConfirmation"), L10n.Localize("Yes"), L10n.Localize("No")))
             {
                 var service = new MaterialsEntryService();
-                service.DeleteMaterialsEntry(entry.Id);
+                await service.DeleteMaterialsEntry(entry.Id);
             }
         }
         else

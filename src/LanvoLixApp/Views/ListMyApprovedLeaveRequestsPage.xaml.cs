@@ -45,8 +45,8 @@ public partial class ListMyApprovedLeaveRequestsPage : LanvoLixBasePage
         // The range runs from the start picker's date to the end picker's date, and results are
         // shown newest start date first.
         var leaveRequestListItems = (await new ApprovalService().GetMyApprovedLeaveRequests(
-            StartDatePicker.Date,
-            EndDatePicker.Date
+            StartDatePicker.Date.Value,
+            EndDatePicker.Date.Value
         ))
         .Select(lr => new LanvoLix.Models.LeaveRequestListItem
         {

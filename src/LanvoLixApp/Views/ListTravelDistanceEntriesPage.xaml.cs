@@ -55,7 +55,7 @@ public partial class ListTravelDistanceEntriesPage : LanvoLixBasePage
 
         // The buttons are re-enabled only by a later call where the range is not approved, so this
         // must run again whenever either date changes.
-        var inApprovedPeriod = await hoursEntryService.DateRangeIsInApprovedPeriod(startDatePicker.Date, endDatePicker.Date, userId);
+        var inApprovedPeriod = await hoursEntryService.DateRangeIsInApprovedPeriod(startDatePicker.Date.Value, endDatePicker.Date.Value, userId);
 
         if (inApprovedPeriod)
         {
@@ -104,7 +104,7 @@ public partial class ListTravelDistanceEntriesPage : LanvoLixBasePage
         var tdeService = new TravelDistanceEntryService();
 
 
-        var travelDistanceEntries = await tdeService.GetTravelDistanceEntries(startDatePicker.Date, endDatePicker.Date, applicationUserId);
+        var travelDistanceEntries = await tdeService.GetTravelDistanceEntries(startDatePicker.Date.Value, endDatePicker.Date.Value, applicationUserId);
         ViewModel.TravelDistanceEntries = new System.Collections.ObjectModel.ObservableCollection<TravelDistanceEntry>(travelDistanceEntries);
 
         // Selection is cleared before the list is replaced, so a stale entry from the old range
@@ -154,9 +154,7 @@ public partial class ListTravelDistanceEntriesPage : LanvoLixBasePage
             {
                 var tdeService = new TravelDistanceEntryService();
 
-                // This call is not awaited, so the refresh that follows in the click handler may
-                // run before the delete completes and still list the entry.
-                tdeService.DeleteTravelDistanceEntry(selectedEntry.Id);
+                await tdeService.DeleteTravelDistanceEntry(selectedEntry.Id);
             }
         }
         else

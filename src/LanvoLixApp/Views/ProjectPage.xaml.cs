@@ -77,18 +77,19 @@ public partial class ProjectPage : LanvoLixBasePage
     if (ValidateInput())
     {
       // Project is null only when the page was opened through the parameterless constructor, so
-      // here a new project gets a fresh id and the organisation id stored in preferences.
+      // here a new project gets a fresh id, the organisation id stored in preferences and the
+      // current user as its creator; an edit keeps the creator.
       if (Project == null)
       {
         Project = new Project2();
         Project.Id = Guid.NewGuid();
         Project.OrganisationId = Guid.Parse(Preferences.Default.Get<string>("UserOrganisationId", ""));
+        Project.CreatedByUserId = Preferences.Default.Get<string>("UserId", "");
       }
 
       Project.Name = ProjectName.Text;
       Project.Description = ProjectDescription.Text;
       Project.Active = SwitchActive.IsToggled;
-      Project.CreatedByUserId = Preferences.Default.Get<string>("UserId", "");
       Project.DisplayInReports = SwitchDisplayInReports.IsToggled;
       Project.IsActivityRequired = SwitchActivityRequired.IsToggled;
       Project.IsTimeTrackingCodeRequired = SwitchTimeTrackingCodeRequired.IsToggled;

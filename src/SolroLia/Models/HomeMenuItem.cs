@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using LanvoLixApp.Core.Models;
 using SolroLia.Views;
 using LanvoLix;
 

@@ -1,6 +1,4 @@
 using LanvoLixApp.Model;
-using LanvoLixApp.MSSQLRepository;
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Graphics;
 using System.Numerics;
 using System.Security.Cryptography;

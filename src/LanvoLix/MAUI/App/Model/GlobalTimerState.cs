@@ -1,4 +1,4 @@
-namespace LanvoLix.MAUI.App.Model
+namespace LanvoLix
 {
     public class GlobalTimerState
     {

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
+using LanvoLix.MAUI.App.Model;
 
-namespace LanvoLix.MAUI.App.Model;
+namespace LanvoLix;
 
 public class HoursEntry
 {

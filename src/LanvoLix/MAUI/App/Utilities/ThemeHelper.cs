@@ -7,7 +7,7 @@ using Colors = Microsoft.Maui.Graphics.Colors;
 
 namespace LanvoLix.MAUI.App.Utilities
 {
-    class ThemeHelper
+    static class ThemeHelper
     {
         #region Public Methods
         /// <summary>
@@ -15,7 +15,7 @@ namespace LanvoLix.MAUI.App.Utilities
         /// ScrollView children. Each SetAppThemeColor takes the light value first, then the dark
         /// value, so colours follow later theme switches.
         /// </summary>
-        public static void ApplyThemeColors(IView view)
+        public static void ApplyThemeColors(this IView view)
         {
             // Near-black used as both text and stroke colour in light theme; in dark theme most
             // controls use white instead.

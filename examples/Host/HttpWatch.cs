@@ -1,0 +1,32 @@
+// Counts the app's HTTP calls in flight (from the runtime's HttpClient diagnostics), so the host can wait for them.
+using System.Diagnostics;
+
+namespace Host;
+
+sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+{
+    static int inFlight;
+    static IDisposable subscription;
+
+    public static int InFlight => Volatile.Read(ref inFlight);
+
+    public static void Start() => subscription ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+
+    public void OnNext(DiagnosticListener listener)
+    {
+        if (listener.Name == "HttpHandlerDiagnosticListener")
+            listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+    }
+
+    public void OnNext(KeyValuePair<string, object> e)
+    {
+        if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+            Interlocked.Increment(ref inFlight);
+        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+            Interlocked.Decrement(ref inFlight);
+    }
+
+    public void OnCompleted() { }
+
+    public void OnError(Exception error) { }
+}

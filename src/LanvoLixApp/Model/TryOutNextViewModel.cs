@@ -1,0 +1,8 @@
+namespace LanvoLixApp.Model;
+
+/// <summary>
+/// Has no state; serves as an empty binding context.
+/// </summary>
+public class TryOutNextViewModel
+{
+}

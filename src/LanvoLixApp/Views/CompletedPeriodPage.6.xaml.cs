@@ -1,7 +1,0 @@
-using LanvoLixApp.Model;
-
-namespace LanvoLixApp.Views;
-
-public partial class CompletedPeriodPage : UIComponents.LanvoLixBasePage
-{
-}
