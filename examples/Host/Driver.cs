@@ -10,7 +10,7 @@ namespace Host;
 
 public sealed partial class Driver
 {
-    static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(150);
+    static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
     static Output output;
 
     /// <summary>The longest a command waits for the app to settle.</summary>
@@ -84,7 +84,7 @@ public sealed partial class Driver
         var clock = Stopwatch.StartNew();
         while (clock.Elapsed < Cap)
         {
-            if (Phone.Ui.IsIdle(Quiet) && HttpWatch.InFlight == 0)
+            if (Phone.Ui.IsIdle(Quiet) && HttpWatch.IsQuiet(Quiet))
             {
                 if (!Phone.Ui.Invoke(Realize))
                     return;
@@ -96,12 +96,14 @@ public sealed partial class Driver
 
     /// <summary>
     /// Does what the phone's renderer does for the page that is to be shown: creates the current shell content's
-    /// page (headless MAUI never does) and puts the pages from the window down to it on screen. True if it changed anything.
+    /// page (headless MAUI never does), puts the pages from the window down to it on screen and starts its carousels
+    /// at their first item. True if it changed anything.
     /// </summary>
     bool Realize()
     {
         var changed = false;
-        foreach (var page in Chain())
+        var chain = Chain();
+        foreach (var page in chain)
         {
             if (page.Handler == null)
             {
@@ -114,6 +116,13 @@ public sealed partial class Driver
                 changed = true;
             }
         }
+        // A carousel on screen starts at its first item.
+        foreach (var carousel in ((IVisualTreeElement)chain[^1]).GetVisualTreeDescendants().OfType<CarouselView>())
+            if (carousel.CurrentItem == null && carousel.ItemsSource?.Cast<object>().FirstOrDefault() is { } first)
+            {
+                carousel.CurrentItem = first;
+                changed = true;
+            }
         return changed;
     }
 

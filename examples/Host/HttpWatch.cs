@@ -8,7 +8,11 @@ sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<s
     static int inFlight;
     static IDisposable subscription;
 
-    public static int InFlight => Volatile.Read(ref inFlight);
+    static long lastChange;
+
+    /// <summary>No call in flight, and none started or ended for <paramref name="quiet"/>.</summary>
+    public static bool IsQuiet(TimeSpan quiet) =>
+        Volatile.Read(ref inFlight) == 0 && Environment.TickCount64 - Interlocked.Read(ref lastChange) >= quiet.TotalMilliseconds;
 
     public static void Start() => subscription ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
 
@@ -24,6 +28,7 @@ sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<s
             Interlocked.Increment(ref inFlight);
         else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
             Interlocked.Decrement(ref inFlight);
+        Interlocked.Exchange(ref lastChange, Environment.TickCount64);
     }
 
     public void OnCompleted() { }

@@ -5,6 +5,8 @@ var api = "http://127.0.0.1:7116";
 for (var i = 0; i < args.Length - 1; i++)
     if (args[i] == "--api")
         api = args[i + 1];
+// --signup: the build offers the free trial sign-up on the landing page (App.EnableNewOrganisationSignup).
+LanvoLix.App.EnableNewOrganisationSignup = args.Contains("--signup");
 
 var driver = Driver.Start(api);
 string line;

@@ -217,11 +217,16 @@ namespace LanvoLix
         {
             try
             {
-                // Only image file types can be picked.
+                // Only image file types can be picked: those of FilePickerFileType.Images, which
+                // cannot be initialised outside a platform target.
                 var result = await FilePicker.PickAsync(new PickOptions
                 {
                     PickerTitle = L10n.Localize("SelectImage"),
-                    FileTypes = FilePickerFileType.Images
+                    FileTypes = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>>
+                    {
+                        { DevicePlatform.Android, new[] { "image/png", "image/jpeg" } },
+                        { DevicePlatform.iOS, new[] { "public.image" } }
+                    })
                 });
 
                 // A null result means the user dismissed the picker, and nothing changes.

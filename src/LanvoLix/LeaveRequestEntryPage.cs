@@ -70,8 +70,8 @@ namespace LanvoLix
             {
                 // Matches on Id because the activity list is freshly fetched, so the stored object
                 // is not among its items. No match leaves the selection null, which validation
-                // then reports.
-                viewModel.SelectedActivity = viewModel.Activities.Where(a => a.Id == viewModel.LeaveRequest.ActivityId).FirstOrDefault();
+                // then reports. Set on the picker, whose binding passes it on to the view model.
+                activityPicker.SelectedItem = viewModel.Activities.Where(a => a.Id == viewModel.LeaveRequest.ActivityId).FirstOrDefault();
                 datePickerStartDate.Date = viewModel.LeaveRequest.StartDate;
                 datePickerEndDate.Date = viewModel.LeaveRequest.EndDate;
                 commentEntry.Text = viewModel.LeaveRequest.Comment;

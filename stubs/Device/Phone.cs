@@ -83,6 +83,7 @@ public static class Phone
         Set(typeof(FileSystem), "SetCurrent", info);
         Set(typeof(MainThread), "SetCustomImplementation", new Func<bool>(() => Ui.IsCurrent), new Action<Action>(a => Ui.Dispatch(a)));
         DispatcherProvider.SetCurrent(Ui);
+        GrantedPermissions.Install();
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedFontSizes());
     }
 

@@ -13,6 +13,7 @@ namespace LanvoLixApp.Views;
 public partial class ListApprovedLeaveRequestsPage : LanvoLixBasePage
 {
     private ApprovedLeaveRequestViewModel ViewModel;
+    private int refreshes;
 
     public ListApprovedLeaveRequestsPage()
     {
@@ -105,7 +106,9 @@ public partial class ListApprovedLeaveRequestsPage : LanvoLixBasePage
 
     private async Task RefreshList()
     {
-
+        // Loads overlap while the page appears (the picker and the dates each start one), and
+        // only the latest may fill the list: an older answer can arrive last.
+        var refresh = ++refreshes;
         var leaveRequestListItems = (await new ApprovalService().GetApprovedLeaveRequests(StartDatePicker.Date.Value, EndDatePicker.Date.Value, ViewModel.SelectedUser.Id))
                            .Select(lr => new LeaveRequestListItem
                            {
@@ -119,6 +122,8 @@ public partial class ListApprovedLeaveRequestsPage : LanvoLixBasePage
                                Status = lr.Status,
                            })
                            .OrderByDescending(i => i.StartDate);
+        if (refresh != refreshes)
+            return;
         // The ordered query is enumerated here and again when the collection is built. Both passes
         // work over the already awaited result.
         var hasLeaveRequests = leaveRequestListItems.Any();
