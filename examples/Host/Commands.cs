@@ -184,15 +184,15 @@ public sealed partial class Driver
             alert.Answer(alert.Buttons[^1]);
             return null;
         }
-        var page = Page;
-        if (page?.SendBackButtonPressed() == true)
+        var chain = Chain();
+        if (chain[^1].SendBackButtonPressed())
             return null;
-        if (Modal() != null)
+        if (chain.OfType<NavigationPage>().LastOrDefault() is { Navigation.NavigationStack.Count: > 1 } navigation)
+            navigation.PopAsync();
+        else if (Modal() != null)
             Window.Navigation.PopModalAsync();
         else if (Window.Page is Shell { CurrentItem.CurrentItem: { } section } && section.Navigation.NavigationStack.Count > 1)
             section.Navigation.PopAsync();
-        else if (Chain().OfType<NavigationPage>().LastOrDefault() is { Navigation.NavigationStack.Count: > 1 } navigation)
-            navigation.PopAsync();
         else
             return "error: nothing to go back to";
         return null;

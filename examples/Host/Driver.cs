@@ -11,7 +11,11 @@ namespace Host;
 public sealed partial class Driver
 {
     static readonly TimeSpan Quiet = TimeSpan.FromMilliseconds(300);
+
+    /// <summary>How long after the last HTTP call the app counts as settled: reading the answer and acting on it run off the UI thread.</summary>
+    static readonly TimeSpan HttpQuiet = TimeSpan.FromMilliseconds(700);
     static Output output;
+    static Driver last;
 
     /// <summary>The longest a command waits for the app to settle.</summary>
     public static TimeSpan Cap { get; set; } = TimeSpan.FromSeconds(30);
@@ -25,6 +29,9 @@ public sealed partial class Driver
     /// <summary>Installs the device and starts the app against the backend at <paramref name="api"/>, as the launchers do.</summary>
     public static Driver Start(string api)
     {
+        // What the previous app still had running finishes first, so it cannot reach into the new one's storage.
+        last?.Settle();
+        output?.Take();
         if (output == null)
         {
             output = new Output(Console.Out);
@@ -47,10 +54,10 @@ public sealed partial class Driver
             var application = driver.App.Services.GetRequiredService<IApplication>();
             IPlatformApplication.Current = new PlatformApplication(driver.App.Services, application);
             driver.Window = (Window)application.CreateWindow(null);
-            Phone.Show(driver.Window, driver.App.Services);
+            Phone.Show(driver.Window, Phone.Show(application, driver.App.Services));
         });
         driver.Settle();
-        return driver;
+        return last = driver;
     }
 
     sealed record PlatformApplication(IServiceProvider Services, IApplication Application) : IPlatformApplication;
@@ -84,7 +91,7 @@ public sealed partial class Driver
         var clock = Stopwatch.StartNew();
         while (clock.Elapsed < Cap)
         {
-            if (Phone.Ui.IsIdle(Quiet) && HttpWatch.IsQuiet(Quiet))
+            if (Phone.Ui.IsIdle(Quiet) && HttpWatch.IsQuiet(HttpQuiet))
             {
                 if (!Phone.Ui.Invoke(Realize))
                     return;
@@ -170,7 +177,7 @@ public sealed partial class Driver
         foreach (var shown in Host.Screen.Read(page).Where(s => s.Printed))
             text.Append(shown.Line).Append('\n');
         foreach (var alert in Phone.Alerts)
-            text.Append($"alert {alert.Title}: {alert.Message} [{string.Join(" | ", alert.Buttons)}]\n");
+            text.Append($"alert {Host.Screen.Flat(alert.Title)}: {Host.Screen.Flat(alert.Message)} [{string.Join(" | ", alert.Buttons)}]\n");
         return text.ToString().TrimEnd('\n');
     });
 

@@ -1,37 +1,35 @@
-// Counts the app's HTTP calls in flight (from the runtime's HttpClient diagnostics), so the host can wait for them.
-using System.Diagnostics;
+// Counts the app's HTTP calls in flight (from the runtime's HttpClient telemetry, each call from its start until its
+// answer has been read), so the host can wait for them.
+using System.Diagnostics.Tracing;
 
 namespace Host;
 
-sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+sealed class HttpWatch : EventListener
 {
     static int inFlight;
-    static IDisposable subscription;
-
     static long lastChange;
+    static HttpWatch listener;
 
     /// <summary>No call in flight, and none started or ended for <paramref name="quiet"/>.</summary>
     public static bool IsQuiet(TimeSpan quiet) =>
         Volatile.Read(ref inFlight) == 0 && Environment.TickCount64 - Interlocked.Read(ref lastChange) >= quiet.TotalMilliseconds;
 
-    public static void Start() => subscription ??= DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
+    public static void Start() => listener ??= new HttpWatch();
 
-    public void OnNext(DiagnosticListener listener)
+    protected override void OnEventSourceCreated(EventSource source)
     {
-        if (listener.Name == "HttpHandlerDiagnosticListener")
-            listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut"));
+        if (source.Name == "System.Net.Http")
+            EnableEvents(source, EventLevel.Informational);
     }
 
-    public void OnNext(KeyValuePair<string, object> e)
+    protected override void OnEventWritten(EventWrittenEventArgs e)
     {
-        if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+        if (e.EventName == "RequestStart")
             Interlocked.Increment(ref inFlight);
-        else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+        else if (e.EventName == "RequestStop")
             Interlocked.Decrement(ref inFlight);
+        else
+            return;
         Interlocked.Exchange(ref lastChange, Environment.TickCount64);
     }
-
-    public void OnCompleted() { }
-
-    public void OnError(Exception error) { }
 }

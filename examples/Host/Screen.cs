@@ -206,8 +206,10 @@ static class Screen
 
     static TapGestureRecognizer TapOf(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
 
-    public static string LabelText(Label label) =>
-        (label.FormattedText is { } formatted ? string.Concat(formatted.Spans.Select(s => s.Text)) : label.Text ?? "").Replace("\n", " ").Trim();
+    public static string LabelText(Label label) => Flat(label.FormattedText is { } formatted ? string.Concat(formatted.Spans.Select(s => s.Text)) : label.Text);
+
+    /// <summary>Text on one line: its lines joined by single spaces.</summary>
+    public static string Flat(string text) => string.Join(" ", (text ?? "").Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries));
 
     static string FileOf(ImageSource source) => source switch
     {

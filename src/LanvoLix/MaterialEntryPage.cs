@@ -70,10 +70,11 @@ namespace LanvoLix
             LanvoLixApp.Model.MaterialUnit retrievedMaterial = await new MaterialUnitHours.Services.MaterialUnitService().GetMaterialUnit(viewModel.MaterialEntry.MaterialUnitId);
             if (retrievedMaterial.Active == false)
             {
-                // An inactive material is not in the list filled by FillMaterialList, so its name
-                // is appended here; without it the existing entry's material could not be shown as
-                // selected.
+                // An inactive material is not in the list filled by FillMaterialList, so it and its
+                // name are appended here; without them the existing entry's material could not be
+                // shown as selected or saved again.
                 materialComboboxItems.Add(retrievedMaterial.Name);
+                materials.Add(retrievedMaterial);
                 if (materialPicker != null)
                 {
                     // ItemsSource gets a fresh list copy, so the picker only sees the added name

@@ -103,11 +103,21 @@ public static class Phone
         (type.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
             ?? throw new MissingMethodException(type.FullName, method)).Invoke(null, args);
 
-    /// <summary>Puts the window on screen: a handler whose MauiContext serves the app's services and the phone's dialogs.</summary>
-    public static void Show(IWindow window, IServiceProvider services)
+    /// <summary>Runs the app: it gets a handler whose MauiContext serves the app's services and the phone's dialogs.</summary>
+    public static IMauiContext Show(IApplication application, IServiceProvider services)
+    {
+        var context = new MauiContext(new PhoneServices(services));
+        var handler = new ApplicationHandler();
+        handler.SetMauiContext(context);
+        application.Handler = handler;
+        return context;
+    }
+
+    /// <summary>Puts the window on screen.</summary>
+    public static void Show(IWindow window, IMauiContext context)
     {
         var handler = new WindowHandler();
-        handler.SetMauiContext(new MauiContext(new PhoneServices(services)));
+        handler.SetMauiContext(context);
         window.Handler = handler;
     }
 

@@ -37,7 +37,7 @@ public static class ProjectEndpoints
                     return Results.StatusCode(403);
                 if (project == null)
                 {
-                    project = new Project { Id = body.Id, OrganisationId = body.OrganisationId, CreatedByUserId = body.CreatedByUserId ?? user.Id };
+                    project = new Project { Id = body.Id, OrganisationId = body.OrganisationId };
                     store.Projects.Add(project);
                 }
                 project.Name = body.Name.Trim();
@@ -46,6 +46,7 @@ public static class ProjectEndpoints
                 project.DisplayInReports = body.DisplayInReports;
                 project.IsActivityRequired = body.IsActivityRequired;
                 project.IsTimeTrackingCodeRequired = body.IsTimeTrackingCodeRequired;
+                project.CreatedByUserId = body.CreatedByUserId ?? project.CreatedByUserId ?? user.Id;
                 return Results.Ok();
             }
         });

@@ -53,7 +53,7 @@ public class MaterialsTests : AppTest
         Assert.Contains("alert Add: Select a project first.", await Run("menu Materials", "tap Add"));
 
         await Run("answer OK", "pick Select a project = Office Renovation", "pick Select a subproject = Painting", "tap Add");
-        Assert.Contains("alert Error: Enter the quantity as a number.\nSelect a material.", await Run("tap Save"));
+        Assert.Contains("alert Error: Enter the quantity as a number. Select a material.", await Run("tap Save"));
 
         var screen = await Run("answer OK", "pick Select a material = Cable (m)", "type Quantity = 12.5", "type Comment = first", "tap Save");
         Assert.Contains("row 1: Cable (m) | 12.5 | Painting walls | first |", screen);

@@ -37,7 +37,7 @@ public class BoolToColorConverter : IValueConverter
         => Binding.DoNothing;
 }
 
-/// <summary>A leave request's Status code: 0 open, 1 approved, 2 rejected, 3 retracted; true when approved.</summary>
+/// <summary>A leave request's Status code: 0 open, 1 approved, 2 rejected; true when approved.</summary>
 public class StatusToBoolConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

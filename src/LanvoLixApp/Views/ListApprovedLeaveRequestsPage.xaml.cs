@@ -158,7 +158,7 @@ public partial class ListApprovedLeaveRequestsPage : LanvoLixBasePage
                                             L10n.Localize("No"));
             if (answer)
             {
-                 new ApprovalService().RetractLeaveRequest(request.Id);
+                 await new ApprovalService().RetractLeaveRequest(request.Id);
             }
 
         }

@@ -119,9 +119,7 @@ public partial class ListLeaveDetailsPage : LanvoLixBasePage
 
             if (userSaysYesDelete)
             {
-                // The returned value is neither awaited nor read, so the RefreshList call that
-                // follows may run before the delete has finished.
-                var leaveRequest = new LanvoLix.Services.ApprovalService().DeleteLeaveRequestDay(entry.LeaveRequestId, entry.Id);
+                await new LanvoLix.Services.ApprovalService().DeleteLeaveRequestDay(entry.LeaveRequestId, entry.Id);
             }
         }
         else

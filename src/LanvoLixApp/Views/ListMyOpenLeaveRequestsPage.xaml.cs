@@ -138,7 +138,7 @@ public partial class ListMyOpenLeaveRequestsPage : LanvoLixBasePage
             if (result)
             {
                 var approvalService = new ApprovalService();
-                approvalService.DeleteLeaveRequest(request.Id);
+                await approvalService.DeleteLeaveRequest(request.Id);
             }
         }
         else
