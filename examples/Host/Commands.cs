@@ -13,7 +13,7 @@ public sealed partial class Driver
         ?? throw new MissingMethodException(nameof(TapGestureRecognizer), "SendTapped");
 
     /// <summary>Carries out one command; returns an error line, or null.</summary>
-    string Execute(string command)
+    async Task<string> Execute(string command)
     {
         var space = command.IndexOf(' ');
         var verb = space < 0 ? command : command[..space];
@@ -26,10 +26,10 @@ public sealed partial class Driver
             case "screen":
                 return null;
             case "wait":
-                Wait(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
+                await Wait(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
                 return null;
             case "network":
-                Phone.Online = rest == "on";
+                await Phone.Ui.InvokeAsync(() => Phone.Online = rest == "on");
                 return null;
             case "file":
                 if (!File.Exists(rest))
@@ -37,7 +37,7 @@ public sealed partial class Driver
                 Phone.NextFile = Path.GetFullPath(rest);
                 return null;
         }
-        return Phone.Ui.Invoke(() => verb switch
+        return await Phone.Ui.InvokeAsync(() => verb switch
         {
             "menu" => Menu(rest),
             "tab" => Tab(rest),
@@ -199,16 +199,16 @@ public sealed partial class Driver
     }
 
     /// <summary>Lets <paramref name="span"/> of real time pass, the dispatcher timers ticking in step with it.</summary>
-    void Wait(TimeSpan span)
+    async Task Wait(TimeSpan span)
     {
         var clock = System.Diagnostics.Stopwatch.StartNew();
-        void Until(TimeSpan at)
+        async Task Until(TimeSpan at)
         {
-            Settle();
+            await Settle();
             if (at > clock.Elapsed)
-                Thread.Sleep(at - clock.Elapsed);
+                await Task.Delay(at - clock.Elapsed);
         }
-        Phone.Ui.Advance(span, Until);
-        Until(span);
+        await Phone.Ui.AdvanceAsync(span, Until);
+        await Until(span);
     }
 }

@@ -30,7 +30,7 @@ public sealed partial class Driver
     public static Driver Start(string api)
     {
         // What the previous app still had running finishes first, so it cannot reach into the new one's storage.
-        last?.Settle();
+        last?.Settle().GetAwaiter().GetResult();
         output?.Take();
         if (output == null)
         {
@@ -56,14 +56,14 @@ public sealed partial class Driver
             driver.Window = (Window)application.CreateWindow(null);
             Phone.Show(driver.Window, Phone.Show(application, driver.App.Services));
         });
-        driver.Settle();
+        driver.Settle().GetAwaiter().GetResult();
         return last = driver;
     }
 
     sealed record PlatformApplication(IServiceProvider Services, IApplication Application) : IPlatformApplication;
 
     /// <summary>Runs one command; answers with what happened meanwhile (opened, saved, errors) and the screen after it.</summary>
-    public Task<string> Run(string command) => Task.Run(() =>
+    public Task<string> Run(string command) => Task.Run(async () =>
     {
         command = command.Trim();
         if (command.Length == 0 || command.StartsWith('#'))
@@ -71,33 +71,36 @@ public sealed partial class Driver
         string error;
         try
         {
-            error = Execute(command);
+            error = await Execute(command);
         }
         catch (Exception e)
         {
             error = $"error: {e.GetType().Name}: {e.Message}";
         }
-        Settle();
+        await Settle();
         var lines = output.Take();
         if (error != null)
             lines.Add(error);
-        lines.Add(Screen());
+        lines.Add(await Phone.Ui.InvokeAsync(ScreenText));
         return string.Join("\n", lines);
     });
 
-    /// <summary>Waits until the UI queue has been quiet for a while and no HTTP call is in flight (at most <see cref="Cap"/>).</summary>
-    void Settle()
+    /// <summary>
+    /// Waits until the UI queue has been quiet for a while and no HTTP call is in flight (at most <see cref="Cap"/>).
+    /// It blocks no thread meanwhile: the app's HTTP answers need the thread pool.
+    /// </summary>
+    async Task Settle()
     {
         var clock = Stopwatch.StartNew();
         while (clock.Elapsed < Cap)
         {
             if (Phone.Ui.IsIdle(Quiet) && HttpWatch.IsQuiet(HttpQuiet))
             {
-                if (!Phone.Ui.Invoke(Realize))
+                if (!await Phone.Ui.InvokeAsync(Realize))
                     return;
             }
             else
-                Thread.Sleep(10);
+                await Task.Delay(10);
         }
     }
 
@@ -161,7 +164,9 @@ public sealed partial class Driver
     public Page Page => Phone.Ui.Invoke(() => Chain().LastOrDefault());
 
     /// <summary>The screen as text (DESIGN.md).</summary>
-    public string Screen() => Phone.Ui.Invoke(() =>
+    public string Screen() => Phone.Ui.Invoke(ScreenText);
+
+    string ScreenText()
     {
         var page = Chain().LastOrDefault();
         var text = new StringBuilder($"== {TitleOf(page)} ==\n");
@@ -177,9 +182,9 @@ public sealed partial class Driver
         foreach (var shown in Host.Screen.Read(page).Where(s => s.Printed))
             text.Append(shown.Line).Append('\n');
         foreach (var alert in Phone.Alerts)
-            text.Append($"alert {Host.Screen.Flat(alert.Title)}: {Host.Screen.Flat(alert.Message)} [{string.Join(" | ", alert.Buttons)}]\n");
+            text.Append($"alert {alert.Title?.Trim()}: {alert.Message?.Trim()} [{string.Join(" | ", alert.Buttons)}]\n");
         return text.ToString().TrimEnd('\n');
-    });
+    }
 
     static IEnumerable<ShellItem> MenuItems(Shell shell) => shell.Items.Where(i => i.IsVisible && Shell.GetFlyoutItemIsVisible(i));
 

@@ -217,16 +217,11 @@ namespace LanvoLix
         {
             try
             {
-                // Only image file types can be picked: those of FilePickerFileType.Images, which
-                // cannot be initialised outside a platform target.
+                // Only image file types can be picked.
                 var result = await FilePicker.PickAsync(new PickOptions
                 {
                     PickerTitle = L10n.Localize("SelectImage"),
-                    FileTypes = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>>
-                    {
-                        { DevicePlatform.Android, new[] { "image/png", "image/jpeg" } },
-                        { DevicePlatform.iOS, new[] { "public.image" } }
-                    })
+                    FileTypes = FilePickerFileType.Images
                 });
 
                 // A null result means the user dismissed the picker, and nothing changes.

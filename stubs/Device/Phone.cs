@@ -17,8 +17,6 @@ namespace DeviceStub;
 public static class Phone
 {
     static readonly SwitchableConnectivity connectivity = new();
-    static MemoryPreferences preferences;
-    static MemorySecureStorage secureStorage;
 
     /// <summary>The one UI thread; the app runs on it.</summary>
     public static UiThread Ui { get; private set; }
@@ -84,13 +82,14 @@ public static class Phone
         Set(typeof(MainThread), "SetCustomImplementation", new Func<bool>(() => Ui.IsCurrent), new Action<Action>(a => Ui.Dispatch(a)));
         DispatcherProvider.SetCurrent(Ui);
         GrantedPermissions.Install();
+        FileTypes.Install();
         DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedFontSizes());
     }
 
     static void Reset()
     {
-        Set(typeof(Preferences), "SetDefault", preferences = new MemoryPreferences());
-        Set(typeof(SecureStorage), "SetDefault", secureStorage = new MemorySecureStorage());
+        Set(typeof(Preferences), "SetDefault", new MemoryPreferences());
+        Set(typeof(SecureStorage), "SetDefault", new MemorySecureStorage());
         connectivity.Set(true);
         connectivity.Clear();
         NextFile = null;

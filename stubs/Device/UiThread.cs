@@ -13,7 +13,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
 
     internal readonly List<VirtualTimer> Timers = new();
 
-    /// <summary>The time that the dispatcher timers have seen pass (moved by <see cref="Advance"/>).</summary>
+    /// <summary>The time that the dispatcher timers have seen pass (moved by <see cref="AdvanceAsync"/>).</summary>
     public TimeSpan Clock { get; private set; }
 
     /// <summary>Exceptions that escaped queued work, such as an async void handler's.</summary>
@@ -60,20 +60,23 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     public override SynchronizationContext CreateCopy() => this;
 
     /// <summary>Runs <paramref name="func"/> on the UI thread and waits for its result.</summary>
-    public T Invoke<T>(Func<T> func)
+    public T Invoke<T>(Func<T> func) => IsCurrent ? func() : Queue(func, TaskCreationOptions.None).GetAwaiter().GetResult();
+
+    public void Invoke(Action action) => Invoke(() => { action(); return true; });
+
+    /// <summary>Runs <paramref name="func"/> on the UI thread; the caller goes on off the UI thread.</summary>
+    public Task<T> InvokeAsync<T>(Func<T> func) => Queue(func, TaskCreationOptions.RunContinuationsAsynchronously);
+
+    Task<T> Queue<T>(Func<T> func, TaskCreationOptions options)
     {
-        if (IsCurrent)
-            return func();
-        var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var done = new TaskCompletionSource<T>(options);
         queue.Add(() =>
         {
             try { done.SetResult(func()); }
             catch (Exception e) { done.SetException(e); }
         });
-        return done.Task.GetAwaiter().GetResult();
+        return done.Task;
     }
-
-    public void Invoke(Action action) => Invoke(() => { action(); return true; });
 
     public bool IsDispatchRequired => !IsCurrent;
 
@@ -98,23 +101,23 @@ public sealed class UiThread : SynchronizationContext, IDispatcher, IDispatcherP
     /// as its interval fits, in time order. Before each tick <paramref name="before"/> gets the tick's offset from
     /// the start, so the caller can let that much real time pass first.
     /// </summary>
-    public void Advance(TimeSpan span, Action<TimeSpan> before = null)
+    public async Task AdvanceAsync(TimeSpan span, Func<TimeSpan, Task> before)
     {
-        var start = Clock;
-        var end = Clock + span;
-        while (true)
+        var start = await InvokeAsync(() => Clock);
+        var end = start + span;
+        while (await InvokeAsync(() => Timers.Where(t => t.IsRunning).OrderBy(t => t.Due).FirstOrDefault()) is { } next && next.Due <= end)
         {
-            var next = Invoke(() => Timers.Where(t => t.IsRunning).OrderBy(t => t.Due).FirstOrDefault());
-            if (next == null || next.Due > end)
-                break;
-            before?.Invoke(next.Due - start);
-            Invoke(() =>
+            await before(next.Due - start);
+            await InvokeAsync(() =>
             {
+                if (!next.IsRunning)
+                    return false;
                 Clock = next.Due;
                 next.Fire();
+                return true;
             });
         }
-        Invoke(() => Clock = end);
+        await InvokeAsync(() => Clock = end);
     }
 }
 

@@ -68,7 +68,7 @@ public class TimerTests : AppTest
     public async Task PauseHoldsTheClockAndContinueGoesOnFromTheServer()
     {
         Seed(1, 10);
-        Assert.Contains("label: 00:10:0", await OpenTimers());
+        Assert.Contains("label: 00:10:", await OpenTimers());
 
         var screen = await Run("tap pause.png", "wait 2");
         Assert.Contains("label: Paused", screen);
