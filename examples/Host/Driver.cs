@@ -182,7 +182,7 @@ public sealed partial class Driver
         foreach (var shown in Host.Screen.Read(page).Where(s => s.Printed))
             text.Append(shown.Line).Append('\n');
         foreach (var alert in Phone.Alerts)
-            text.Append($"alert {alert.Title?.Trim()}: {alert.Message?.Trim()} [{string.Join(" | ", alert.Buttons)}]\n");
+            text.Append($"alert {Host.Screen.Flat(alert.Title)}: {Host.Screen.Flat(alert.Message)} [{string.Join(" | ", alert.Buttons)}]\n");
         return text.ToString().TrimEnd('\n');
     }
 

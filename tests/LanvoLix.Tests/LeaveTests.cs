@@ -63,7 +63,7 @@ public class LeaveTests : AppTest
         await Run("menu Request leave", $"tap {Shown(Monday)}", "tap Leave details", "tap Add");
 
         var screen = await Run($"date Date = {Picked(Monday.AddDays(5))}", "type Hours = 8", "tap Save");
-        Assert.Contains("alert Error: The date is outside the period of the leave request.\nThe date falls on a weekend.", screen);
+        Assert.Contains("alert Error: The date is outside the period of the leave request. The date falls on a weekend.", screen);
 
         screen = await Run("answer OK", $"date Date = {Picked(Monday)}", "tap Save", "tap Add", $"date Date = {Picked(Monday.AddDays(1))}", "type Hours = 7.5", "tap Save");
         Assert.Contains($"row 1: {Shown(Monday)} | Monday | 8.0", screen);

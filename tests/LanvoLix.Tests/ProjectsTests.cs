@@ -33,7 +33,7 @@ public class ProjectsTests : AppTest, IDisposable
     async Task<string> Projects(string email, string password)
     {
         await SignIn(email, password);
-        return await Run("wait 1", "menu Manage projects");
+        return await Run("menu Manage projects");
     }
 
     [Fact]

@@ -42,7 +42,7 @@ public class TryOutTests : AppTest, IDisposable
     public async Task AnAdminInvitesAUser()
     {
         await SignIn("admin@acme.example", "Admin#2024");
-        Assert.Contains("label: Enter an email address.", await Run("wait 1", "menu Invite user", "tap Send invitation"));
+        Assert.Contains("label: Enter an email address.", await Run("menu Invite user", "tap Send invitation"));
         Assert.Contains("label: The email address is not valid.", await Run("type Email address = not-an-email", "tap Send invitation"));
 
         var screen = await Run("type Email address = new.colleague@acme.example", "tap Administrator", "tap Send invitation");
