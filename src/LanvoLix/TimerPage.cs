@@ -676,7 +676,10 @@ namespace LanvoLix
             imageCancelEnable(false);
             imageStopEnable(false);
             imagePauseEnable(false);
+            updateStartTimeButton.IsVisible = false;
+            updateStartTimeButton.IsEnabled = false;
 
+            parentProjectPicker.IsEnabled = true;
             projectPicker.IsEnabled = true;
             activityPicker.IsEnabled = true;
             hourlyRatePicker.IsEnabled = true;

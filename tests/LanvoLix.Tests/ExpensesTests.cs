@@ -106,7 +106,7 @@ public class ExpensesTests : AppTest
             File.WriteAllBytes(files[i], new byte[] { 0x89, 0x50, 0x4E, 0x47, (byte)i, 1, 2, 3 });
         await OpenExpenses();
 
-        Assert.Contains("alert Error: Select an image or take a photo first.", await Run("tap Gloves", "tap Receipts", "tap Add", "tap Save"));
+        Assert.Contains("alert Error: Select an image or take a photo, and enter a comment.", await Run("tap Gloves", "tap Receipts", "tap Add", "tap Save"));
         await Run("answer OK", $"file {files[0]}", "tap Upload", "type Comment = shop receipt", "tap Save");
         var screen = await Run("tap Add", $"file {files[1]}", "tap Take photo", "type Comment = photo of bill", "tap Save");
         Assert.Contains("row 1: photo of bill | receipt2.png\nrow 2: shop receipt | receipt1.png", screen);

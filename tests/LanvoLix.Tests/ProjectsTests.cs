@@ -64,7 +64,9 @@ public class ProjectsTests : AppTest, IDisposable
         await Run("answer OK", "tap Add", "type Name = Workshop", "tap Save", "menu Logout");
 
         await Projects("admin@acme.example", "Admin#2024");
-        await Run("tap Workshop", "tap Update", "type Description = Tools", "tap Save", "menu Logout");
+        await Run("tap Workshop", "tap Update", "type Description = Tools", "tap Save");
+        Assert.Contains("alert Update: Select a project first.", await Run("tap Update"));
+        await Run("answer OK", "menu Logout");
 
         await Projects("user@acme.example", "User#2024");
         Assert.Contains("entry Description: Tools", await Run("tap Workshop", "tap Update"));

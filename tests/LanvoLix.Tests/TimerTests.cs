@@ -94,6 +94,9 @@ public class TimerTests : AppTest
             Assert.Empty(store.Timers);
             Assert.Empty(store.HoursEntries);
         }
+        screen = await Run("tap Timer");
+        Assert.Contains("picker Select a project: Office Renovation\n", screen);
+        Assert.DoesNotContain("Update start time", screen);
     }
 
     [Fact]

@@ -92,6 +92,7 @@ namespace LanvoLixApp.Views
                 // The list is replaced only when the service returns at least one project; on null
                 // or an empty list the previous items stay on screen.
                 Projects!.ItemsSource = projectNamesCollection;
+                Projects.SelectedItem = null;
             }
         }
 
@@ -277,7 +278,11 @@ namespace LanvoLixApp.Views
         private async void Projects_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             ProjectListItem project = (ProjectListItem)Projects!.SelectedItem;
-            if (project!.IsSelected)
+            if (project == null)
+            {
+                return;
+            }
+            if (project.IsSelected)
             {
                 await GetProjects();
                 lastItemSelected = null;
