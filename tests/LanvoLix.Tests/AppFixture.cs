@@ -38,6 +38,29 @@ public abstract class AppTest
         return screen;
     }
 
+    /// <summary>Runs the commands while the user's approval of the period from 45 to 35 days back stands.</summary>
+    protected async Task<string> RunInApprovedPeriod(Store store, string user, params string[] commands)
+    {
+        var period = new ApprovalPeriod { Id = Guid.NewGuid(), StartDate = DateTime.Today.AddDays(-45), EndDate = DateTime.Today.AddDays(-35) };
+        lock (store)
+        {
+            store.ApprovalPeriods.Add(period);
+            store.PeriodApprovals.Add(new PeriodMark { PeriodId = period.Id, UserId = Guid.Parse(user) });
+        }
+        try
+        {
+            return await Run(commands);
+        }
+        finally
+        {
+            lock (store)
+            {
+                store.ApprovalPeriods.Remove(period);
+                store.PeriodApprovals.RemoveAll(m => m.PeriodId == period.Id);
+            }
+        }
+    }
+
     protected Task<string> SignIn(string email, string password) =>
         Run("menu Login", $"type Email = {email}", $"type Password = {password}", "tap Login");
 }

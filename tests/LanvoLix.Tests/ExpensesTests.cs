@@ -47,27 +47,10 @@ public class ExpensesTests : AppTest
         Assert.Contains("row 1: Garden Works - Paving | 7.25 | " + DateTime.Today.ToString("yyyy-MM-dd") + " | Gloves", screen);
         Assert.DoesNotContain("row 2", screen);
 
-        var period = new ApprovalPeriod { Id = Guid.NewGuid(), StartDate = DateTime.Today.AddDays(-45), EndDate = DateTime.Today.AddDays(-35) };
-        lock (store)
-        {
-            store.ApprovalPeriods.Add(period);
-            store.PeriodApprovals.Add(new PeriodMark { PeriodId = period.Id, UserId = Guid.Parse(User) });
-        }
-        try
-        {
-            screen = await Run($"date From = {DateTime.Today.AddDays(-40):yyyy-MM-dd}");
-            Assert.Contains("| Stones", screen);
-            Assert.Contains("label: The selected date is in an approved period.\n", screen);
-            Assert.Contains("button: Delete [disabled]", screen);
-        }
-        finally
-        {
-            lock (store)
-            {
-                store.ApprovalPeriods.Remove(period);
-                store.PeriodApprovals.RemoveAll(m => m.PeriodId == period.Id);
-            }
-        }
+        screen = await RunInApprovedPeriod(store, User, $"date From = {DateTime.Today.AddDays(-40):yyyy-MM-dd}");
+        Assert.Contains("| Stones", screen);
+        Assert.Contains("label: The selected date is in an approved period.\n", screen);
+        Assert.Contains("button: Delete [disabled]", screen);
     }
 
     [Fact]
