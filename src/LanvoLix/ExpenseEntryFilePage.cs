@@ -282,12 +282,12 @@ namespace LanvoLix
                         // Generate a unique filename
                         var newFileName = $"{L10n.Localize("Expenses")}_{DateTime.Now:yyyyMMdd_HHmmss}.jpg";
                         // Captures taken within the same second produce the same name, and the
-                        // later one opens that existing file for writing.
+                        // later one replaces that existing file.
                         var localPath = Path.Combine(FileSystem.AppDataDirectory, newFileName);
 
                         // Save the image to the local filesystem
                         using (var stream = await result.OpenReadAsync())
-                        using (var newStream = File.OpenWrite(localPath))
+                        using (var newStream = File.Create(localPath))
                             await stream.CopyToAsync(newStream);
 
                         // Update the UI and viewModel
@@ -334,7 +334,15 @@ namespace LanvoLix
             // a comment.
             if (_selectedImage.Source != null && !string.IsNullOrEmpty(_commentBox.Text))
             {
-                await SaveExpenseItemEntryFile();
+                _saveButton.IsEnabled = false;
+                try
+                {
+                    await SaveExpenseItemEntryFile();
+                }
+                finally
+                {
+                    _saveButton.IsEnabled = true;
+                }
             }
             else
             {

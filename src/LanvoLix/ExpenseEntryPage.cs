@@ -451,6 +451,7 @@ namespace LanvoLix
         {
             if (projectPicker != null && activityPicker != null)
             {
+                viewModel.SelectedActivity = null;
                 if (projectPicker.SelectedValue != null && Guid.TryParse(projectPicker.SelectedValue.ToString(), out var projectId))
                 {
                     viewModel.SelectedProject = projectPicker.SelectedItem as Project;
@@ -564,7 +565,15 @@ namespace LanvoLix
         /// </summary>
         private async void SaveButton_Clicked(object? sender, EventArgs e)
         {
-            await Save();
+            saveButton.IsEnabled = false;
+            try
+            {
+                await Save();
+            }
+            finally
+            {
+                saveButton.IsEnabled = true;
+            }
         }
 
         public DateTime SelectedDate
@@ -578,7 +587,7 @@ namespace LanvoLix
 
             if (string.IsNullOrEmpty(errorText))
             {
-                SaveExpenseItemEntry();
+                await SaveExpenseItemEntry();
 
             }
             else

@@ -59,6 +59,7 @@ public class HourEntryPage : LanvoLixBasePage
     string userId;
     private readonly bool _keepDatesOnReturn;
     private bool _isInitializing;
+    DateTime date = DateTime.Today;
 
     /// <summary>
     /// The userId is used as ApplicationUserId on new entries. The editing constructor does not set
@@ -88,6 +89,7 @@ public class HourEntryPage : LanvoLixBasePage
         bool keepDatesOnReturn = false)
     {
         this.userId = userId;
+        this.date = date;
         hourEntriesForDate = hourEntries;
         ViewModel = new HoursEntryPageViewModel();
         ViewModel.SelectedParentProject = parentProject;
@@ -240,7 +242,7 @@ public class HourEntryPage : LanvoLixBasePage
         {
             Format = "D",
             TextColor = Colors.Black,
-
+            Date = this.date,
         };
         
         if(org.HideEntryOfMinutes)
@@ -762,8 +764,7 @@ public class HourEntryPage : LanvoLixBasePage
 
         if (none is not null && this.hourlyRatePicker != null)
         {
-            this.hourlyRatePicker.ItemsSource = new List<string>() { none };
-            this.hourlyRatePicker.ItemsSource = this.hourlyRates.Select(r => r.Name).ToList();
+            this.hourlyRatePicker.ItemsSource = new List<string>() { none }.Concat(this.hourlyRates.Select(r => r.Name)).ToList();
         }
     }
 
@@ -1040,7 +1041,7 @@ public class HourEntryPage : LanvoLixBasePage
         var validationError = await this.Validate(hoursText, minutesText, projectId, parentProjectId, activityId, org);
         if (string.IsNullOrEmpty(validationError))
         {
-            this.SaveHourEntry(hoursText, minutesText, projectId, org);
+            this.SaveHourEntry(string.IsNullOrEmpty(hoursText) ? "0" : hoursText, string.IsNullOrEmpty(minutesText) ? "0" : minutesText, projectId, org);
         }
         else
         {
@@ -1406,7 +1407,7 @@ public class HourEntryPage : LanvoLixBasePage
 
                 var date = new DateTime(this.datePicker.Date.Value.Year, this.datePicker.Date.Value.Month, this.datePicker.Date.Value.Day, 0, 0, 0, 0);
                 var newStartTime = date.Add(startTime);
-                var newEndTime = date.Add(endTime);
+                var newEndTime = endTimeIsNextDay ? date.Add(endTime).AddDays(1) : date.Add(endTime);
 
                 // Check if the new entry overlaps with existing entry
                 if (newStartTime < existingEntry.EndTime.Value && newEndTime > existingEntry.StartTime.Value)

@@ -268,14 +268,16 @@ namespace LanvoLix
                 saved = await new ApprovalService().UpdateLeaveRequest(leaveRequest);
             }
 
-            // The page is closed and the message is sent whether or not the service reported
-            // success. The result is only returned to the caller.
-            if (Microsoft.Maui.Controls.Shell.Current.Navigation.ModalStack.Any())
+            // On a failed save the page stays open with the user's input.
+            if (saved)
             {
-                await Navigation.PopModalAsync();
-            }
+                if (Microsoft.Maui.Controls.Shell.Current.Navigation.ModalStack.Any())
+                {
+                    await Navigation.PopModalAsync();
+                }
 
-            WeakReferenceMessenger.Default.Send(new PoppedMessage(false));
+                WeakReferenceMessenger.Default.Send(new PoppedMessage(false));
+            }
 
             return saved;
 

@@ -68,6 +68,7 @@ namespace LanvoLix
         private async Task InitializeMaterialEntryUI()
         {
             LanvoLixApp.Model.MaterialUnit retrievedMaterial = await new MaterialUnitHours.Services.MaterialUnitService().GetMaterialUnit(viewModel.MaterialEntry.MaterialUnitId);
+            retrievedMaterial.Name = System.Net.WebUtility.HtmlDecode(retrievedMaterial.Name);
             if (retrievedMaterial.Active == false)
             {
                 // An inactive material is not in the list filled by FillMaterialList, so it and its
@@ -136,7 +137,7 @@ namespace LanvoLix
                 return;
             }
             //if organization displays first activity as default, set first activity as default
-            else if (org.DisplayFirstActivityAsDefault == true)
+            else if (org.DisplayFirstActivityAsDefault == true && org.LinkMaterialEntriesToActivity)
             {
                 viewModel.SelectedActivity = viewModel.Activities.FirstOrDefault();
             }
@@ -179,8 +180,6 @@ namespace LanvoLix
             activityPicker.SetBinding(Picker.ItemsSourceProperty, "Activities");
             activityPicker.ItemDisplayBinding = new Binding("Name");
             activityPicker.SetBinding(Picker.SelectedItemProperty, "SelectedActivity");
-            // When hidden, SelectedActivity may still hold the default first activity, which is
-            // then saved with the entry.
             activityPicker.IsVisible = org.LinkMaterialEntriesToActivity;
 
 

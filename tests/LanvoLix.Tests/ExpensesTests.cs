@@ -65,6 +65,24 @@ public class ExpensesTests : AppTest
     }
 
     [Fact]
+    public async Task AnotherProjectDropsTheActivityOfTheFirst()
+    {
+        var organisation = store.Organisations.First(o => o.Name == "Acme Installations");
+        organisation.DisplayFirstActivityAsDefault = false;
+        try
+        {
+            await OpenExpenses();
+            var screen = await Run("tap Add", "pick Select a project = Office Renovation", "pick Select a subproject = Painting", "pick Select an activity = Preparation",
+                "pick Select a subproject = Electrical", "type Costs = 3", "tap Save");
+            Assert.Contains("row 1: Office Renovation - Electrical | 3.0 |", screen);
+        }
+        finally
+        {
+            organisation.DisplayFirstActivityAsDefault = true;
+        }
+    }
+
+    [Fact]
     public async Task UpdateAndDeleteTheSelectedExpense()
     {
         Seed(User, "Gloves", 7.25m);

@@ -50,6 +50,11 @@ public class LeaveTests : AppTest
         Assert.Contains("alert Error: This leave request overlaps with another open request.", screen);
 
         Assert.Contains("picker Select an activity: Holiday", await Run("answer OK", "tap Cancel", $"tap {Shown(Monday)}", "tap Update"));
+        lock (store)
+            store.LeaveRequests.Single().Status = Store.LeaveRejected;
+        Assert.Contains("picker Select an activity: Holiday", await Run("tap Save"));
+        lock (store)
+            store.LeaveRequests.Single().Status = Store.LeaveOpen;
         Assert.Contains("label: There are no open leave requests.", await Run("tap Cancel", $"tap {Shown(Monday)}", "tap Delete", "answer Yes"));
         lock (store)
             Assert.Empty(store.LeaveRequests);

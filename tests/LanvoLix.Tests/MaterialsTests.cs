@@ -56,13 +56,17 @@ public class MaterialsTests : AppTest
         Assert.Contains("alert Error: Enter the quantity as a number. Select a material.", await Run("tap Save"));
 
         var screen = await Run("answer OK", "pick Select a material = Cable (m)", "type Quantity = 12.5", "type Comment = first", "tap Save");
-        Assert.Contains("row 1: Cable (m) | 12.5 | Painting walls | first |", screen);
+        Assert.Contains("row 1: Cable (m) | 12.5 | first |", screen);
         Assert.Contains("row 1: Pipe (m) | 3", await Run("tap Add", "pick Select a material = Pipe (m)", "type Quantity = 3", "tap Save"));
     }
 
     [Fact]
     public async Task UpdateAndDeleteTheSelectedEntry()
     {
+        var bolts = new MaterialUnit { Id = Guid.NewGuid(), OrganisationId = store.FindUser(User).OrganisationId, Name = "Nuts &amp; bolts" };
+        lock (store)
+            store.MaterialUnits.Add(bolts);
+        Seed(User, Painting, bolts.Id, 1);
         Seed(User, Painting, Cable, 4);
         Seed(User, Painting, Pipe, 2);
         await OpenPainting();
@@ -74,5 +78,12 @@ public class MaterialsTests : AppTest
         screen = await Run("tap Pipe", "tap Delete", "answer Yes");
         Assert.DoesNotContain("Pipe", screen);
         Assert.Contains("row 1: Cable (m) | 20", screen);
+
+        await Run("tap Nuts", "tap Update", "tap Save");
+        lock (store)
+        {
+            Assert.Equal(bolts.Id, store.Materials.Single(m => m.Amount == 1).MaterialUnitId);
+            store.MaterialUnits.Remove(bolts);
+        }
     }
 }
