@@ -1228,9 +1228,8 @@ public class HourEntryPage : LanvoLixBasePage
         // EntryCreated is reset to now on every edit, not only on creation.
         this.ItemToModify.EntryCreated = DateTime.Now;
         this.ItemToModify.TimeZone = TimeZoneInfo.Local.Id;
-        // BaseUtcOffset is the zone's standard offset and does not include daylight saving. The
-        // value is stored as ticks.
-        this.ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks;
+        // The offset in effect now, daylight saving included, stored as ticks.
+        this.ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks;
     }
 
     private async Task<HoursEntry> CreateNewHourEntry(string hoursText, string minutesText, Guid projectId)
@@ -1256,7 +1255,7 @@ public class HourEntryPage : LanvoLixBasePage
             ApplicationUserId = userId,
             Id = Guid.NewGuid(),
             TimeZone = TimeZoneInfo.Local.Id,
-            UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks,
+            UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks,
             TimeTrackingCodeId = this.GetSelectedTimeTrackingCodeId(),
             LocationId = this.GetSelectedLocationId(),
             LocationStartTime = userloc == null ? null : JsonSerializer.Serialize(userloc),
@@ -1310,7 +1309,7 @@ public class HourEntryPage : LanvoLixBasePage
         this.ItemToModify.Comment = this.commentEntry.Text;
         this.ItemToModify.EntryCreated = DateTime.Now;
         this.ItemToModify.TimeZone = TimeZoneInfo.Local.Id;
-        this.ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks;
+        this.ItemToModify.UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks;
     }
 
     private async Task<HoursEntry> CreateNewHourEntry(TimeSpan startTime, TimeSpan endTime, Guid projectId)
@@ -1337,7 +1336,7 @@ public class HourEntryPage : LanvoLixBasePage
             EntryCreated = DateTime.Now,
             ApplicationUserId = userId,
             TimeZone = TimeZoneInfo.Local.Id,
-            UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks,
+            UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks,
             TimeTrackingCodeId = this.GetSelectedTimeTrackingCodeId(),
             LocationId = this.GetSelectedLocationId(),
             Id = Guid.NewGuid(),

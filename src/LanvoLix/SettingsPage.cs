@@ -101,6 +101,9 @@ public class SettingsPage : LanvoLixBasePage
                     {
                         new RowDefinition { Height = GridLength.Auto },
                         new RowDefinition { Height = GridLength.Auto },
+                        new RowDefinition { Height = GridLength.Auto },
+                        new RowDefinition { Height = GridLength.Auto },
+                        new RowDefinition { Height = GridLength.Auto },
                     },
             ColumnDefinitions =
                     {

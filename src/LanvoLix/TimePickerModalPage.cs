@@ -30,17 +30,17 @@ public class TimePickerModalPage : LanvoLixBasePage
         okButton.Clicked += async (_, __) =>
         {
             // The result is set before popping so the awaiting caller resumes even if the pop
-            // throws; TrySetResult makes a second tap a no-op instead of an exception.
-            _tcs.TrySetResult(_picker.Time);
-            await Navigation.PopModalAsync();
+            // throws; only the first tap sets it and pops, so a second tap does nothing.
+            if (_tcs.TrySetResult(_picker.Time))
+                await Navigation.PopModalAsync();
         };
 
         cancelButton.Clicked += async (_, __) =>
         {
             // Null means cancelled, distinct from any picked time including midnight
             // (TimeSpan.Zero).
-            _tcs.TrySetResult(null);
-            await Navigation.PopModalAsync();
+            if (_tcs.TrySetResult(null))
+                await Navigation.PopModalAsync();
         };
 
         var layout = new StackLayout

@@ -362,7 +362,15 @@ namespace LanvoLix
                 }
 
                 Services.TimerService timerService = new Services.TimerService();
-                timerService.UpdateStartTime(currentTimerId, newStartTime);
+                try
+                {
+                    await timerService.UpdateStartTime(currentTimerId, newStartTime);
+                    await StartUpdatingProgressLabel(false);
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert(L10n.Localize("Error"), ex.Message, "OK");
+                }
             }
         }
 
@@ -414,8 +422,8 @@ namespace LanvoLix
                             var subProjects = await new Services.ProjectService().GetSubProjects(currentParentProject.Id);
                             var timerSubproject = subProjects.Where(p => p.Id == timer.ProjectId).FirstOrDefault();
 
-                            // Projekt und Subprojekt sind nicht aktiv
-                            if (currentParentProject?.Active == false && !timerSubproject.Active || currentParentProject == null)
+                            // Projekt oder Subprojekt ist nicht aktiv
+                            if (currentParentProject?.Active == false || timerSubproject?.Active != true || currentParentProject == null)
                             {
                                 await SetCancelledTimerSettings(org, timer);
                             }
@@ -429,8 +437,8 @@ namespace LanvoLix
                     else // only projects
                     {
                         var projects = await new Services.ProjectService().GetProjects2();
-                        var timerProject = projects.Where(p => p.Id == timer.ProjectId).First();
-                        if (!timerProject.Active)
+                        var timerProject = projects.Where(p => p.Id == timer.ProjectId).FirstOrDefault();
+                        if (timerProject?.Active != true)
                         {
                             await SetCancelledTimerSettings(org, timer);
 
@@ -557,6 +565,11 @@ namespace LanvoLix
                     }
                     activityItemIndex++;
                 }
+            }
+            else if (activities != null)
+            {
+                // A timer without an activity shows None, not the default first activity.
+                activityPicker.SelectedIndex = activityPicker.Items.IndexOf(L10n.Localize("None"));
             }
         }
 
@@ -1223,13 +1236,14 @@ namespace LanvoLix
                 catch (Exception ex)
                 {
                     await DisplayAlert(L10n.Localize("Error"), ex.Message, "OK");
+                    updateStartTimeButton.IsVisible = false;
+                    updateStartTimeButton.IsEnabled = false;
+                    return;
                 }
                 finally
                 {
                     ShowSpinner = false;
                 }
-                // The page switches to Running even when StartTimer threw; the error alert is
-                // shown first.
                 currentTimerId = timer.Id;
                 SetButtonsToRunningState();
                 await StartUpdatingProgressLabel(true);

@@ -50,8 +50,7 @@ namespace LanvoLix
             this.timer = timer;
         }
         /// <summary>
-        /// Any error during setup, including the login check, is swallowed, and the page may stay
-        /// empty.
+        /// Any error during setup, including the login check, is reported and shown in an alert.
         /// </summary>
         protected override async void OnAppearing()
         {
@@ -71,6 +70,8 @@ namespace LanvoLix
             }
             catch (Exception ex)
             {
+                Sentry.SentrySdk.CaptureException(ex);
+                await DisplayAlert(L10n.Localize("AnErrorHasOccurred"), ex.Message, L10n.Localize("Ok"));
             }
         }
         private async Task SetupPageUI()
@@ -235,15 +236,21 @@ namespace LanvoLix
             Navigation.PopModalAsync();
         }
 
-        /// <summary>
-        /// This is async void, so errors thrown before the try, for example in Validate, are not
-        /// caught here.
-        /// </summary>
         private async void SaveButton_Clicked(object sender, EventArgs e)
         {
             // Validation reads the organization settings again, so a change made while this page
             // is open is used.
-            string validationMessage = await Validate();
+            string validationMessage;
+            try
+            {
+                validationMessage = await Validate();
+            }
+            catch (Exception ex)
+            {
+                Sentry.SentrySdk.CaptureException(ex);
+                await DisplayAlert(L10n.Localize("AnErrorHasOccurred"), ex.Message, L10n.Localize("Ok"));
+                return;
+            }
             if (string.IsNullOrEmpty(validationMessage))
             {
                 try
@@ -260,9 +267,9 @@ namespace LanvoLix
                     // The time zone id and offset are taken from the device when saving, not from
                     // when the timer started.
                     timer.TimeZone = TimeZoneInfo.Local.Id;
-                    // BaseUtcOffset is the standard offset and leaves out daylight saving. For a
-                    // zone at +1 with +1 summer time, this stores the ticks for +1 even in summer.
-                    timer.UtcTimeOffSet = TimeZoneInfo.Local.BaseUtcOffset.Ticks;
+                    // The offset in effect now, daylight saving included: +2 in summer for a zone
+                    // at +1 with +1 summer time.
+                    timer.UtcTimeOffSet = TimeZoneInfo.Local.GetUtcOffset(DateTime.Now).Ticks;
 
                     var timerService = new TimerService();
                     // The timer is stopped only after it holds the comment, travel flag and zone

@@ -133,11 +133,49 @@ public class TimerTests : AppTest
     public async Task ATabRestoresItsTimerFromTheServer()
     {
         Seed(2, 5, TimerState.Paused);
+        Seed(3, 5, TimerState.Paused).ActivityId = null;
         await OpenTimers();
 
         var screen = await Run("tab Timer 2");
         Assert.Contains("picker Select a subproject: Painting [disabled]", screen);
         Assert.Contains("label: 00:05:00", screen);
         Assert.Contains("label: Paused", screen);
+        Assert.Contains("picker Select an activity: None", await Run("tab Timer 3"));
+    }
+
+    [Fact]
+    public async Task ARunningTimerOnAnInactiveSubprojectIsCancelled()
+    {
+        Seed(1, 5);
+        var painting = store.FindProject(Painting);
+        painting.Active = false;
+        try
+        {
+            await OpenTimers();
+        }
+        finally
+        {
+            painting.Active = true;
+        }
+        lock (store)
+            Assert.Empty(store.Timers);
+    }
+
+    [Fact]
+    public async Task ARunningTimerOnAProjectThatIsGoneIsCancelled()
+    {
+        Seed(1, 5).ProjectId = Guid.NewGuid();
+        var organisation = store.Organisations.First(o => o.Name == "Acme Installations");
+        organisation.SubprojectsEnabled = false;
+        try
+        {
+            await OpenTimers();
+        }
+        finally
+        {
+            organisation.SubprojectsEnabled = true;
+        }
+        lock (store)
+            Assert.Empty(store.Timers);
     }
 }

@@ -33,6 +33,9 @@ public class TimeSelectorBeginTimeEndTime : ContentView
 
     private async void OnLoaded(object sender, EventArgs e)
     {
+        if (_initialized)
+            return;
+        _initialized = true;
         await SetupPageUI();
         ThemeHelper.ApplyThemeColors(this.Content);
     }
@@ -57,15 +60,16 @@ public class TimeSelectorBeginTimeEndTime : ContentView
             if (Is15MinIntervalEnabled() && DeviceInfo.Current.Platform == DevicePlatform.iOS)
             {
                 // On iOS the standard picker has no minute step, so each choice is rounded to the
-                // nearest quarter: 10:07 becomes 10:00 and 10:08 becomes 10:15.
+                // nearest quarter: 10:07 becomes 10:00 and 10:08 becomes 10:15. After 23:52 it stays
+                // at 23:45, as the picker takes no 24:00.
                 startTime.TimeSelected += (s, e) =>
                 {
-                    var rounded15 = TimeSpan.FromMinutes(Math.Round(e.NewTime.Value.TotalMinutes / 15.0) * 15.0);
+                    var rounded15 = TimeSpan.FromMinutes(Math.Min(Math.Round(e.NewTime.Value.TotalMinutes / 15.0) * 15.0, 23 * 60 + 45));
                     startTime.Time = rounded15;
                 };
                 endTime.TimeSelected += (s, e) =>
                 {
-                    var rounded15 = TimeSpan.FromMinutes(Math.Round(e.NewTime.Value.TotalMinutes / 15.0) * 15.0);
+                    var rounded15 = TimeSpan.FromMinutes(Math.Min(Math.Round(e.NewTime.Value.TotalMinutes / 15.0) * 15.0, 23 * 60 + 45));
                     endTime.Time = rounded15;
                 };
             }

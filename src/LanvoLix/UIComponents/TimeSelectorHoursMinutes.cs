@@ -30,6 +30,9 @@ public class TimeSelectorHoursMinutes : ContentView
 
     async void OnLoaded(object? sender, EventArgs e)
     {
+        // Built once: loading the view again keeps its pickers and the user's selection.
+        if (hoursPicker is not null)
+            return;
         // The mode is read before moving to the main thread, so the minutes picker is built with
         // its final step and never has to be rebuilt.
         var is15 = await Is15MinIntervalEnabled();
