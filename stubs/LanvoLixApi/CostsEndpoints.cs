@@ -198,7 +198,7 @@ public static class CostsEndpoints
                 return store.Materials.RemoveAll(e => e.Id == id) == 0 ? Results.NotFound("Material entry not found") : Results.Ok();
         });
 
-        // Always an array: the app parses the body without looking at the status.
+        // Always an array.
         api.MapGet("/Materials/MaterialList/{organisationId}", (Store store, HttpContext ctx, string organisationId) =>
         {
             lock (store)

@@ -55,4 +55,13 @@ public class ApprovalTests : AppTest
         Assert.Contains($"row 1: check: on [disabled] | {Period} - ", await Run("tap Complete period"));
         Assert.Contains($"row 1: check: off [disabled] | {Period} - ", await Run($"tap {Period}", "tap Complete period"));
     }
+
+    [Fact]
+    public async Task APeriodListTheServerRefusesIsEmpty()
+    {
+        await SignIn("user@acme.example", "User#2024");
+        lock (store)
+            store.AccessTokens.Clear();
+        Assert.Empty(await new LanvoLix.Services.CompletePeriodService().GetPeriodList());
+    }
 }

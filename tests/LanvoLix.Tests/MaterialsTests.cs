@@ -75,4 +75,11 @@ public class MaterialsTests : AppTest
         Assert.DoesNotContain("Pipe", screen);
         Assert.Contains("row 1: Cable (m) | 20", screen);
     }
+
+    [Fact]
+    public async Task AMaterialThatIsNotThereIsAnError()
+    {
+        await SignIn("user@acme.example", "User#2024");
+        Assert.Contains("Material not found", (await Assert.ThrowsAsync<Exception>(() => new MaterialUnitHours.Services.MaterialUnitService().GetMaterialUnit(Guid.NewGuid()))).Message);
+    }
 }

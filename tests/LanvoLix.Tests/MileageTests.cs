@@ -80,4 +80,13 @@ public class MileageTests : AppTest
         Assert.DoesNotContain("Car", screen);
         Assert.Contains("row 1: Paving | 80.0", screen);
     }
+
+    [Fact]
+    public async Task AVehicleThatIsNotThereIsAnError()
+    {
+        await SignIn("user@acme.example", "User#2024");
+        var service = new LanvoLix.Services.VehicleService();
+        Assert.Equal("Van", (await service.GetVehicle(Van)).Name);
+        Assert.Contains("Vehicle not found", (await Assert.ThrowsAsync<Exception>(() => service.GetVehicle(Guid.NewGuid()))).Message);
+    }
 }

@@ -24,7 +24,7 @@ namespace LanvoLix.Services
             var client = await BuildHttpClientAsync();
 
             var userId = Preferences.Default.Get("UserId", string.Empty);
-            var result = await RetryPolicies.GetRetryPolicy().ExecuteAsync(() => client.GetAsync(new Uri(App.ApiUrl + "/CanApprove/" + userId)));
+            using var result = await RetryPolicies.GetRetryPolicy().ExecuteAsync(() => client.GetAsync(new Uri(App.ApiUrl + "/CanApprove/" + userId)));
             // The read is started before the status check but awaited only through .Result inside
             // the branch, so a failed response never has its body waited on here.
             var responseString = result.Content.ReadAsStringAsync();
@@ -57,7 +57,8 @@ namespace LanvoLix.Services
             // This blocks on .Result twice instead of awaiting. With ConfigureAwait(false) above,
             // the rest runs off the caller's context, but a failing request still surfaces as an
             // AggregateException rather than the inner exception.
-            var result = RetryPolicies.GetRetryPolicy().ExecuteAsync(() => client.GetAsync(new Uri(url))).Result.Content.ReadAsStringAsync();
+            using var message = RetryPolicies.GetRetryPolicy().ExecuteAsync(() => client.GetAsync(new Uri(url))).Result;
+            var result = message.Content.ReadAsStringAsync();
 
             // The status code is never checked, so an error body that is not a JSON array makes
             // this throw, while a body of "null" gives an empty list.

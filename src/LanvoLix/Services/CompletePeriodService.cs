@@ -20,10 +20,11 @@ namespace LanvoLix.Services
             var message = await RetryPolicies.GetRetryPolicy().ExecuteAsync(() => client.GetAsync(new Uri(url))).ConfigureAwait(false);
             try
             {
-                // There is no null guard here, unlike the approval service. A body of "null" makes
-                // the List constructor throw ArgumentNullException, and the status code is not
-                // checked before parsing.
-                return new List<CompletedPeriod>(JsonConvert.DeserializeObject<CompletedPeriod[]>(await message.Content.ReadAsStringAsync()));
+                if (!message.IsSuccessStatusCode)
+                {
+                    return new List<CompletedPeriod>();
+                }
+                return new List<CompletedPeriod>(JsonConvert.DeserializeObject<CompletedPeriod[]>(await message.Content.ReadAsStringAsync()) ?? Array.Empty<CompletedPeriod>());
             }
             finally
             {

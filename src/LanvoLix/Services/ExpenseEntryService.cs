@@ -56,8 +56,8 @@ namespace LanvoLix.Services
             List<ExpenseItemEntry> ExpenseItemEntrys = new List<ExpenseItemEntry>();
 
             using HttpClient httpClient = await BuildHttpClientAsync().ConfigureAwait(false);
-            var startDateString = startDate.ToString("yyyy-MM-dd");
-            var endDateString = endDate.ToString("yyyy-MM-dd");
+            var startDateString = startDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var endDateString = endDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
             var uri = new Uri(App.ApiUrl + "/ExpenseItemEntry/" + startDateString + "/" + endDateString + "/" + userId.ToString());
             using var response = await RetryPolicies.GetRetryPolicy().ExecuteAsync(() => httpClient.GetAsync(uri)).ConfigureAwait(false);
 

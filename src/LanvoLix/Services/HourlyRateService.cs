@@ -19,9 +19,12 @@ namespace LanvoLix.Services
             using var message = await RetryPolicies.GetRetryPolicy().ExecuteAsync(() =>
                 httpClient.GetAsync(new Uri(App.ApiUrl + "/HourlyRates/" + organisationId))).ConfigureAwait(false);
 
-            // The status is not checked before the body is parsed as a rate array. A null result
-            // from the parse makes the List constructor throw.
+            // A null result from the parse makes the List constructor throw.
             var data = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
+            if (!message.IsSuccessStatusCode)
+            {
+                return new List<HourlyRate>();
+            }
             var hourlyRates = new List<HourlyRate>(JsonConvert.DeserializeObject<HourlyRate[]>(data));
 
             return hourlyRates;

@@ -46,19 +46,14 @@ public class LoginService : ServiceBase
         // no characters that change the route.
         Uri uri = new Uri($"{App.ApiUrl}/Login/VerifyTwoAuthCode/" + code + "/");
 
-        HttpResponseMessage message = null;
-
-        message = await RetryPolicies
+        using HttpResponseMessage message = await RetryPolicies
             .GetRetryPolicy()
             .ExecuteAsync(() => client.GetAsync(uri))
             .ConfigureAwait(false);
 
-        // The body is parsed as a JSON string before the status is checked, so an error body that
-        // is not a JSON string throws here, not returning false.
-        signInResult = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(await message.Content.ReadAsStringAsync().ConfigureAwait(false));
-
         if (message.IsSuccessStatusCode)
         {
+            signInResult = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(await message.Content.ReadAsStringAsync().ConfigureAwait(false));
             // Only a successful response stores the returned value as the two-factor token that
             // later clients send in the otpAuth header.
             await SecureStorageAccountStore.SaveTwoFactorToken(signInResult);
@@ -77,9 +72,7 @@ public class LoginService : ServiceBase
         // The credential goes into the path as it stands, just as the code does above.
         Uri uri = new Uri($"{App.ApiUrl}/Login/VerifyTwoAuthCredential/" + credential + "/");
 
-        HttpResponseMessage message = null;
-
-        message = await RetryPolicies
+        using HttpResponseMessage message = await RetryPolicies
             .GetRetryPolicy()
             .ExecuteAsync(() => client.GetAsync(uri))
             .ConfigureAwait(false);

@@ -70,9 +70,7 @@ public class MaterialsEntryService : ServiceBase
 
         Uri uriResult = new Uri($"{App.ApiUrl}/MaterialsEntry/" + uri);
 
-        HttpResponseMessage message = null;
-
-        message = await RetryPolicies
+        using HttpResponseMessage message = await RetryPolicies
             .GetRetryPolicy()
             .ExecuteAsync(() => client.GetAsync(uriResult))
             .ConfigureAwait(false);
@@ -106,9 +104,7 @@ public class MaterialsEntryService : ServiceBase
 
         Uri uri = new Uri($"{App.ApiUrl}/MaterialsEntry/{guid}");
 
-        HttpResponseMessage message = null;
-
-        message = await RetryPolicies
+        using HttpResponseMessage message = await RetryPolicies
             .GetRetryPolicy()
             .ExecuteAsync(() => client.DeleteAsync(uri))
             .ConfigureAwait(false);

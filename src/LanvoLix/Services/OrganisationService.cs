@@ -25,8 +25,7 @@ public class OrganisationService : ServiceBase
                         .GetRetryPolicy()
                         .ExecuteAsync(() => client.GetAsync(new Uri($"{App.ApiUrl}/Organisation/{organisationId}"), token));
 
-                    // The status code is not checked, so an error body is parsed as an
-                    // organisation and may throw or give an empty object.
+                    message.EnsureSuccessStatusCode();
                     return Newtonsoft.Json.JsonConvert.DeserializeObject<Organisation>(await message.Content.ReadAsStringAsync());
                 }
                 catch (OperationCanceledException)
@@ -63,6 +62,7 @@ public class OrganisationService : ServiceBase
                 .ExecuteAsync(() => client.GetAsync(new Uri($"{App.ApiUrl}/Organisation/{organisationId}")))
                 .ConfigureAwait(false);
 
+            message.EnsureSuccessStatusCode();
             return Newtonsoft.Json.JsonConvert.DeserializeObject<Organisation>(await message.Content.ReadAsStringAsync().ConfigureAwait(false));
         }
         else
@@ -88,6 +88,10 @@ public class OrganisationService : ServiceBase
             .GetRetryPolicy()
             .ExecuteAsync(() => client.GetAsync(new Uri(url)))
             .ConfigureAwait(false);
+        if (!message.IsSuccessStatusCode)
+        {
+            return new List<UserInfo>();
+        }
         result = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
         return new List<UserInfo>(Newtonsoft.Json.JsonConvert.DeserializeObject<UserInfo[]>(result) ?? Array.Empty<UserInfo>());
     }
@@ -104,7 +108,7 @@ public class OrganisationService : ServiceBase
 
             var client = await BuildHttpClientAsync().ConfigureAwait(false);
 
-            HttpResponseMessage message = await RetryPolicies
+            using HttpResponseMessage message = await RetryPolicies
                 .GetRetryPolicy()
                 .ExecuteAsync(() => client.GetAsync(new Uri($"{App.ApiUrl}/Organisation/EndSubscription/{organisationId}")))
                 .ConfigureAwait(false);

@@ -100,7 +100,8 @@ public class ProjectService : ServiceBase
         .GetRetryPolicy()
         .ExecuteAsync(() => client.GetAsync(new Uri(url)))
         .ConfigureAwait(false);
-        // The status code is not checked, so an error body is parsed as projects and may throw.
+        if (!message.IsSuccessStatusCode)
+            return new List<Project>();
         var projectList = Newtonsoft.Json.JsonConvert.DeserializeObject<Project[]>(await message.Content.ReadAsStringAsync().ConfigureAwait(false));
 
         return new List<Project>(projectList ?? Enumerable.Empty<Project>());
@@ -115,6 +116,8 @@ public class ProjectService : ServiceBase
         .GetRetryPolicy()
         .ExecuteAsync(() => client.GetAsync(new Uri(url)))
             .ConfigureAwait(false);
+        if (!message.IsSuccessStatusCode)
+            return new List<Project>();
         var projectList = Newtonsoft.Json.JsonConvert.DeserializeObject<Project[]>(await message.Content.ReadAsStringAsync().ConfigureAwait(false));
 
         return new List<Project>(projectList ?? Enumerable.Empty<Project>());

@@ -223,7 +223,7 @@ namespace LanvoLix.Services
 
             // The offset is kept in the text, for example 2024-03-05T08:30:00+01:00, and escaped
             // because "+" and ":" would otherwise be altered in the query string.
-            var formattedStartTime = Uri.EscapeDataString(startTime.ToString("yyyy-MM-dd'T'HH:mm:sszzz"));
+            var formattedStartTime = Uri.EscapeDataString(startTime.ToString("yyyy-MM-dd'T'HH:mm:sszzz", System.Globalization.CultureInfo.InvariantCulture));
             var url = $"{App.ApiUrl}/Timer/UpdateStartTime/{timerId}?startTime={formattedStartTime}";
 
             using HttpResponseMessage response = await RetryPolicies.GetRetryPolicy().ExecuteAsync(() =>

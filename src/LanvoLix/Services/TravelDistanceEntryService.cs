@@ -64,8 +64,8 @@ namespace LanvoLix.Services
         {
             List<TravelDistanceEntry> result = new();
 
-            var formattedStartDate = startDate.ToString("yyyy-MM-dd");
-            var formattedEndDate = endDate.ToString("yyyy-MM-dd");
+            var formattedStartDate = startDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+            var formattedEndDate = endDate.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 
             HttpClient httpClient = await BuildHttpClientAsync().ConfigureAwait(continueOnCapturedContext: false);
 

@@ -19,7 +19,7 @@ namespace LanvoLix.Services
 
             Uri uri = new Uri($"{App.ApiUrl}/Vehicle/{organisationId}");
 
-            HttpResponseMessage message = await LanvoLix.MAUI.App.Utilities.RetryPolicies.GetRetryPolicy().ExecuteAsync(() =>
+            using HttpResponseMessage message = await LanvoLix.MAUI.App.Utilities.RetryPolicies.GetRetryPolicy().ExecuteAsync(() =>
                 httpClient.GetAsync(uri)
             ).ConfigureAwait(continueOnCapturedContext: false);
 
@@ -41,8 +41,7 @@ namespace LanvoLix.Services
         }
 
         /// <summary>
-        /// The status is not checked, so an error body is handed straight to the deserializer and
-        /// may yield null or throw.
+        /// An error status throws the body, as in GetVehicles.
         /// </summary>
         public async Task<Vehicle> GetVehicle(Guid vehicleId)
         {
@@ -54,6 +53,10 @@ namespace LanvoLix.Services
             ).ConfigureAwait(continueOnCapturedContext: false);
 
             var responseString = await message.Content.ReadAsStringAsync().ConfigureAwait(continueOnCapturedContext: false);
+            if (!message.IsSuccessStatusCode)
+            {
+                throw new Exception(responseString);
+            }
 
             Vehicle model = JsonConvert.DeserializeObject<Vehicle>(responseString);
 

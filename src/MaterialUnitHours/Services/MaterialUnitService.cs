@@ -22,6 +22,10 @@ public class MaterialUnitService : LanvoLix.Services.ServiceBase
             return httpClient.GetAsync(request);
         }).ConfigureAwait(false);
         string data = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
+        if (!message.IsSuccessStatusCode)
+        {
+            return new List<LanvoLixApp.Model.MaterialUnit>();
+        }
         // Deserialising into an array and copying gives the caller a List it can change.
         List<LanvoLixApp.Model.MaterialUnit> materialUnits = new List<LanvoLixApp.Model.MaterialUnit>(Newtonsoft.Json.JsonConvert.DeserializeObject<LanvoLixApp.Model.MaterialUnit[]>(data));
         return materialUnits;
@@ -40,7 +44,10 @@ public class MaterialUnitService : LanvoLix.Services.ServiceBase
             return httpClient.GetAsync(request);
         }).ConfigureAwait(false);
         string data = await message.Content.ReadAsStringAsync().ConfigureAwait(false);
-        // Returns whatever Json.NET produces for the reply body, with no check on the HTTP status.
+        if (!message.IsSuccessStatusCode)
+        {
+            throw new Exception(data);
+        }
         LanvoLixApp.Model.MaterialUnit materialUnit = Newtonsoft.Json.JsonConvert.DeserializeObject<LanvoLixApp.Model.MaterialUnit>(data);
         return materialUnit;
     }
