@@ -86,4 +86,11 @@ public class MaterialsTests : AppTest
             store.MaterialUnits.Remove(bolts);
         }
     }
+
+    [Fact]
+    public async Task AMaterialThatIsNotThereIsAnError()
+    {
+        await SignIn("user@acme.example", "User#2024");
+        Assert.Contains("Material not found", (await Assert.ThrowsAsync<Exception>(() => new MaterialUnitHours.Services.MaterialUnitService().GetMaterialUnit(Guid.NewGuid()))).Message);
+    }
 }
