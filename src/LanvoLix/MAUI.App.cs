@@ -230,7 +230,7 @@ namespace LanvoLix
                     else if (route.Contains("privacypolicy"))
                     {
                         ShowHideLogOutMenu(MenuItemType.About);
-                        LaunchPrivacyPolicyWebPage();
+                        await LaunchPrivacyPolicyWebPage();
                     }
                     else if (route.Contains("freesignup"))
                         HideMenuItem(MenuItemType.About);

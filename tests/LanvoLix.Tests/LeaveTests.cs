@@ -68,6 +68,7 @@ public class LeaveTests : AppTest
         screen = await Run("answer OK", $"date Date = {Picked(Monday)}", "tap Save", "tap Add", $"date Date = {Picked(Monday.AddDays(1))}", "type Hours = 7.5", "tap Save");
         Assert.Contains($"row 1: {Shown(Monday)} | Monday | 8.0", screen);
         Assert.Contains($"row 2: {Shown(Monday.AddDays(1))} | Tuesday | 7.5", screen);
+        Assert.DoesNotContain("row 2", await Run($"tap {Shown(Monday.AddDays(1))}", "tap Delete", "answer Yes"));
 
         Assert.Contains("alert Error: This date is already in the leave request.", await Run("tap Add", $"date Date = {Picked(Monday)}", "type Hours = 4", "tap Save"));
     }

@@ -32,6 +32,7 @@ public class TryOutTests : AppTest, IDisposable
         Assert.StartsWith("== Hours ==\nmenu: Hours |", await Run("tap Start tracking hours"));
         Assert.Contains("row 1: Website | Active | Shown in reports | Description | - | Activity not required | Time tracking code not required | Activities | Build | Design",
             await Run("menu Manage projects", "tap Website"));
+        Assert.DoesNotContain("row 1", await Run("tap Delete", "answer Yes"));
 
         await Run("menu Logout", "tap Try it now", "type First name = Fiona", "type Last name = Again", "type Company = Second", "type Email = FIONA@fresh.example",
             "check privacy = on", "tap Next", "type Password = Fresh#2025", "tap Next");

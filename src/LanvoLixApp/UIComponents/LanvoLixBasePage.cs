@@ -214,9 +214,9 @@ public class LanvoLixBasePage : ContentPage
             var pm = placemarks?.FirstOrDefault();
             if (pm != null)
             {
-                // Missing placemark parts leave stray spaces and commas, for example " , , " when
-                // all are empty; the whitespace test below does not catch that.
-                address = $"{pm.Thoroughfare} {pm.SubThoroughfare}, {pm.Locality} {pm.AdminArea}, {pm.CountryName}".Trim();
+                // Stray spaces and commas of missing parts at either end are trimmed, so all parts
+                // empty leave an empty address and the coordinates are used.
+                address = $"{pm.Thoroughfare} {pm.SubThoroughfare}, {pm.Locality} {pm.AdminArea}, {pm.CountryName}".Trim(' ', ',');
             }
 
             return new LanvoLix.MAUI.App.Model.UserLocation

@@ -73,8 +73,13 @@ namespace LanvoLixApp.Utilities
             // Truncation rounds toward zero, so for negative input both parts come out negative.
             int hoursPart = (int)Math.Truncate(hours);
             // Uses banker's rounding, so 1.5 hours gives 1:30 and 0.99 gives 0:59 (59.4 minutes).
-            // A fraction of 0.995 or more gives 60 minutes, which is not carried into hours.
+            // A fraction of 0.995 or more gives 60 minutes, which is carried into hours.
             int minutes = (int)Decimal.Round((hours - hoursPart) * 60);
+            if (minutes == 60)
+            {
+                hoursPart++;
+                minutes = 0;
+            }
 
             timeAmount.Hours = hoursPart;
             timeAmount.Minutes = minutes;

@@ -95,8 +95,7 @@ public partial class ActivityPage : LanvoLixBasePage
             Activity.Active = SwitchActive.IsToggled;
             Activity.DisplayInReports = SwitchDisplayInReports.IsToggled;
 
-            // On success a PoppedMessage is sent inside SaveActivity and again here, so receivers
-            // get it twice per save.
+            // On success SaveActivity has sent the PoppedMessage.
             if (await SaveActivity())
             {
                 // The page is popped only when shown modally; otherwise it stays open after
@@ -105,7 +104,6 @@ public partial class ActivityPage : LanvoLixBasePage
                 {
                     await Navigation.PopModalAsync();
                 }
-                WeakReferenceMessenger.Default.Send(new PoppedMessage(false));
             }
         }
     }

@@ -106,7 +106,8 @@ namespace LanvoLixApp.Views
 
 				Grid gridHoursTotal = new Grid
 				{
-					VerticalOptions = LayoutOptions.End
+					VerticalOptions = LayoutOptions.End,
+					RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) }
 				};
 				// The per-project breakdown exists in every row but is shown only while that row's
 				// item is selected.
@@ -132,6 +133,7 @@ namespace LanvoLixApp.Views
 					Spacing = 0.0
 				};
 				Grid.SetColumn(projectsLayout, 0);
+				Grid.SetRow(projectsLayout, 1);
 				projectsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "Projects");
 				ProjectTemplate projectTemplate = new ProjectTemplate();
 				projectTemplate.root = root;

@@ -140,6 +140,7 @@ public partial class ApprovedPeriodPage : LanvoLixBasePage
         // handler again, and the null check above then ends it.
         if (selectedUser.IsSelected)
         {
+            selectedUser.IsSelected = false;
             UsersForApproval.SelectedItem = null;
             lastItemSelected = null;
         }

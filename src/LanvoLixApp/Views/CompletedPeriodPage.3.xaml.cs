@@ -67,17 +67,19 @@ namespace LanvoLixApp.Views
 
 			var projectsLayout = new StackLayout { Spacing = 0 };
 			Grid.SetColumn(projectsLayout, 0);
+			Grid.SetRow(projectsLayout, 1);
 			projectsLayout.SetBinding(BindableLayout.ItemsSourceProperty, new Binding("Projects"));
 			BindableLayout.SetItemTemplate(projectsLayout, new DataTemplate(LoadProjectTotalTemplate));
 
 			var gridHoursTotal = new Grid
 			{
 				StyleId = "GridHoursTotal",
-				VerticalOptions = LayoutOptions.End
+				VerticalOptions = LayoutOptions.End,
+				RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) }
 			};
 			gridHoursTotal.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsSelected"));
-			// Both layouts sit in the single column 0 and so overlap in the same cell instead of
-			// stacking vertically.
+			// Both layouts sit in the single column 0, the projects in the row under the parent
+			// projects.
 			gridHoursTotal.ColumnDefinitions.Add(new ColumnDefinition());
 			gridHoursTotal.Children.Add(parentProjectsLayout);
 			gridHoursTotal.Children.Add(projectsLayout);

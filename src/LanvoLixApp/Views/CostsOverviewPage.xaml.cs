@@ -21,12 +21,11 @@ public partial class CostsOverviewPage : LanvoLixBasePage
     {
         base.OnAppearing();
 
-        // When the user is not logged in, the window's root page is replaced with AppShell unless
-        // it already is one.
+        // When the user is not logged in, the window's root page is replaced with AppShell.
         if (!await LoginManager.IsLoggedInAsync())
         {
             var window = Application.Current?.Windows.FirstOrDefault();
-            if (window?.Page is null || window.Page.GetType() != typeof(AppShell))
+            if (window != null)
             {
                 window!.Page = new AppShell();
             }

@@ -41,12 +41,13 @@ public partial class ListApprovedLeaveRequestsPage : LanvoLixBasePage
 
         if (!await LoginManager.IsLoggedInAsync())
         {
-            // If not logged in, the window is switched to the shell, but the rest of OnAppearing
-            // still runs.
-            if (Application.Current?.Windows.FirstOrDefault()?.Page?.GetType() != typeof(LanvoLix.AppShell))
+            // If not logged in, the window is switched to the shell and the rest of OnAppearing
+            // is skipped.
+            if (Application.Current?.Windows.FirstOrDefault() != null)
             {
                 Application.Current.Windows.FirstOrDefault().Page = new LanvoLix.AppShell();
             }
+            return;
         }
 
         // This must run before RefreshList, because RefreshList reads ViewModel.SelectedUser.Id,

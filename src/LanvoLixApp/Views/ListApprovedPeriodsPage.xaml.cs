@@ -39,16 +39,16 @@ public partial class ListApprovedPeriodsPage : LanvoLixBasePage
     {
         base.OnAppearing();
 
-        // Users who are not logged in get a fresh AppShell unless one is already the window's
-        // page; the period fetch below still runs.
+        // Users who are not logged in get a fresh AppShell.
         if (!await LoginManager.IsLoggedInAsync())
         {
             Window? mainWindow = Application.Current?.Windows.FirstOrDefault();
 
-            if (mainWindow?.Page is null || mainWindow.Page.GetType() != typeof(AppShell))
+            if (mainWindow != null)
             {
                 mainWindow.Page = new AppShell();
             }
+            return;
         }
 
         await GetApprovedPeriods();

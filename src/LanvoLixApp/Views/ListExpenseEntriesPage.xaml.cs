@@ -34,8 +34,9 @@ public partial class ListExpenseEntriesPage : LanvoLixBasePage
 
         if (!await LoginManager.IsLoggedInAsync())
         {
-            if (Application.Current?.Windows.FirstOrDefault() is { } window && window.Page is not AppShell)
+            if (Application.Current?.Windows.FirstOrDefault() is { } window)
                 window.Page = new AppShell();
+            return;
         }
 
         await toggleApprovedPeriodWarning();

@@ -37,8 +37,9 @@ public partial class ListExpenseEntryReceiptsPage : LanvoLixBasePage
         base.OnAppearing();
         if (!await LoginManager.IsLoggedInAsync())
         {
-            if (Application.Current?.Windows.FirstOrDefault() is { } window && window.Page is not AppShell)
+            if (Application.Current?.Windows.FirstOrDefault() is { } window)
                 window.Page = new AppShell();
+            return;
         }
 
         await RefreshList();

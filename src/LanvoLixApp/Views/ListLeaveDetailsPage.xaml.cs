@@ -45,13 +45,11 @@ public partial class ListLeaveDetailsPage : LanvoLixBasePage
         if (!await LoginManager.IsLoggedInAsync())
         {
             var currentWindow = Application.Current?.Windows.FirstOrDefault();
-            // Make sure we're not already displaying AppShell before auto-navigating
-            if (currentWindow?.Page is null || currentWindow.Page.GetType() != typeof(LanvoLix.AppShell))
+            if (currentWindow != null)
                 currentWindow.Page = new LanvoLix.AppShell();
+            return;
         }
 
-        // The list still loads when the user is not logged in, after the window's page has been
-        // swapped to AppShell.
         await ConfigureLeaveDetailsList();
     }
 

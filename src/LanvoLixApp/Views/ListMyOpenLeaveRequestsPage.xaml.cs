@@ -47,6 +47,7 @@ public partial class ListMyOpenLeaveRequestsPage : LanvoLixBasePage
             {
                 window.Page = new LanvoLix.AppShell();
             }
+            return;
         }
 
         // Recreate the ViewModel to ensure a fresh state

@@ -22,14 +22,14 @@ public partial class ListOpenLeaveRequestsPage : LanvoLixBasePage
         base.OnAppearing();
         
 
-        // Replaces the window's root page with AppShell when no user is logged in; the list is
-        // still refreshed afterwards.
+        // Replaces the window's root page with AppShell when no user is logged in.
         if (!await LoginManager.IsLoggedInAsync())
         {
             // Fallback safeguard
             var window = Application.Current?.Windows.FirstOrDefault();
             if (window != null)
                 window.Page = new AppShell();
+            return;
         }
 
         await RefreshList();

@@ -83,6 +83,7 @@ namespace LanvoLixApp.Views
             // it again.
             if (selectedItem.IsSelected)
             {
+                selectedItem.IsSelected = false;
                 OverviewAnnualLeaves.SelectedItem = null;
                 lastItemSelected = null!;
             }

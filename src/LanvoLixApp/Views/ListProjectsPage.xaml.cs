@@ -66,7 +66,7 @@ namespace LanvoLixApp.Views
         private async Task GetProjects()
         {
             List<Project2> projectItems = await new ProjectService().GetProjects2();
-            if (projectItems != null && projectItems.Count > 0)
+            if (projectItems != null)
             {
                 // Projects are copied into list items and sorted by name, so the list order does
                 // not depend on the order the service returns.
@@ -89,8 +89,7 @@ namespace LanvoLixApp.Views
                 {
                     projectNamesCollection.Add(projectListItem);
                 }
-                // The list is replaced only when the service returns at least one project; on null
-                // or an empty list the previous items stay on screen.
+                // The list is replaced unless the service returns null; an empty list clears it.
                 Projects!.ItemsSource = projectNamesCollection;
                 Projects.SelectedItem = null;
             }

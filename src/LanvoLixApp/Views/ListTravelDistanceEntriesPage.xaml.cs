@@ -32,12 +32,11 @@ public partial class ListTravelDistanceEntriesPage : LanvoLixBasePage
     {
         base.OnAppearing();
 
-        // Even when no user is logged in, the code below still runs and reads "UserId" from
-        // preferences.
         if (!await LoginManager.IsLoggedInAsync())
         {
            if (Application.Current?.Windows.FirstOrDefault() is { } window)
                 window.Page = new AppShell();
+            return;
         }
 
         ViewModel.Projects = await new ProjectService().GetProjects();

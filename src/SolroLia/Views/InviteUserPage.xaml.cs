@@ -56,9 +56,7 @@ namespace SolroLia.Views
 
                 // If not logged in, redirect to the login page (replacing the whole application content).
                 var mainPage = Application.Current?.Windows.FirstOrDefault();
-                // The shell is only replaced when the window shows something other than AppShell,
-                // so a visitor already on the start shell is not rebuilt again.
-                if (mainPage?.Page == null || mainPage.Page.GetType() != typeof(AppShell))
+                if (mainPage != null)
                 {
                     mainPage.Page = new AppShell();
                 }

@@ -65,7 +65,7 @@ public class StartupActivity : AppCompatActivity
                 // background.
                 Java.Lang.JavaSystem.Exit(0);
             })
-            .SetNegativeButton(L10n.Localize("Retry"), (s, e) => { if (IsOnlineAndValidated()) { StartActivity(new Intent(this, typeof(MainActivity))); Finish(); } else OnCreate(savedInstanceState); })
+            .SetNegativeButton(L10n.Localize("Retry"), (s, e) => { if (IsOnlineAndValidated()) { StartActivity(new Intent(this, typeof(MainActivity))); Finish(); } else Recreate(); })
             .Show();
     }
 
