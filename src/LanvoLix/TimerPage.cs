@@ -285,9 +285,9 @@ namespace LanvoLix
                 Grid.SetRow(lblServerInfo, 5);
                 ((Grid)content).Children.Add(lblServerInfo);
 
-                var lblServerInfo2 = new Label { Text = L10n.Localize("TimersOlderThanOneWeekWillBeRemoved"), Scale = 0.6, TextColor = Colors.Gray};
-                Grid.SetRow(lblServerInfo2, 6);
-                ((Grid)content).Children.Add(lblServerInfo2);
+                var lblTimerRemovalInfo = new Label { Text = L10n.Localize("TimersOlderThanOneWeekWillBeRemoved"), Scale = 0.6, TextColor = Colors.Gray};
+                Grid.SetRow(lblTimerRemovalInfo, 6);
+                ((Grid)content).Children.Add(lblTimerRemovalInfo);
 
                 Grid.SetRow(iOSBackButton, 7);
                 ((Grid)content).Children.Add(iOSBackButton);
@@ -587,16 +587,16 @@ namespace LanvoLix
                 }
 
                 var hourlyRateName = hourlyRates.Where(a => a.Id == hourlyRateId).FirstOrDefault().Name;
-                var activityItemIndex = 0;
+                var hourlyRateItemIndex = 0;
 
                 foreach (var hourlyRate in hourlyRatePicker.Items)
                 {
                     if (hourlyRate == hourlyRateName)
                     {
-                        hourlyRatePicker.SelectedIndex = activityItemIndex;
+                        hourlyRatePicker.SelectedIndex = hourlyRateItemIndex;
                         break;
                     }
-                    activityItemIndex++;
+                    hourlyRateItemIndex++;
                 }
             }
         }
@@ -1042,7 +1042,7 @@ namespace LanvoLix
                 {
                     try
                     {
-                        var timerServiceToSave = new Timer()
+                        var timerToSave = new Timer()
                         {
                             Id = currentTimerId,
                             StopDateTime = DateTime.UtcNow,
@@ -1064,7 +1064,7 @@ namespace LanvoLix
                         // Only EnterBeginTimeEndTime asks the save page to keep start and end
                         // times.
                         if (enterMode == "EnterBeginTimeEndTime")
-                            timerServiceToSave.StoreStartEndTime = true;
+                            timerToSave.StoreStartEndTime = true;
 
                         string selectedActivity = null;
                         if (activityPicker.SelectedIndex >= 0)
@@ -1080,7 +1080,7 @@ namespace LanvoLix
 
                         // The entry is saved by TimerSavePage. This page only passes the timer id,
                         // the stop time, the label text and the selected picker names.
-                        this.Navigation.PushModalAsync(new LanvoLixNavigationPage(new TimerSavePage(timerServiceToSave, selectedProject, selectedActivity, selectedHourlyRate)));
+                        this.Navigation.PushModalAsync(new LanvoLixNavigationPage(new TimerSavePage(timerToSave, selectedProject, selectedActivity, selectedHourlyRate)));
                     }
                     catch (Exception ex)
                     {
