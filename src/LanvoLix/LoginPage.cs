@@ -144,34 +144,34 @@ namespace LanvoLix
                 // cuts the view.
                 if(DeviceInfo.Current.Platform == DevicePlatform.iOS)
                 {
-                    StackLayout bla = new StackLayout() { BackgroundColor = Colors.White, Padding = new Thickness(10, 40, 10, 10) };
-                    bla.Children.Add(new Label() { Text = L10n.Localize("Email"), TextColor = Colors.Black });
-                    bla.Children.Add(username);
-                    bla.Children.Add(new Label() { Text = L10n.Localize("Password"), TextColor = Colors.Black });
-                    bla.Children.Add(password);
-                    bla.Children.Add(buttonLogin);
-                    bla.Children.Add(linkForgotPassword);
+                    StackLayout layout = new StackLayout() { BackgroundColor = Colors.White, Padding = new Thickness(10, 40, 10, 10) };
+                    layout.Children.Add(new Label() { Text = L10n.Localize("Email"), TextColor = Colors.Black });
+                    layout.Children.Add(username);
+                    layout.Children.Add(new Label() { Text = L10n.Localize("Password"), TextColor = Colors.Black });
+                    layout.Children.Add(password);
+                    layout.Children.Add(buttonLogin);
+                    layout.Children.Add(linkForgotPassword);
 
                     // Fill-width spacer after the reset link. Keep it in both layout branches so
                     // the two stay identical.
-                    bla.Children.Add(new BoxView { HorizontalOptions = LayoutOptions.Fill });
+                    layout.Children.Add(new BoxView { HorizontalOptions = LayoutOptions.Fill });
 
-                    this.Content = bla;
+                    this.Content = layout;
                 }
                 else
                 {
                     ScrollView sv = new ScrollView();
-                    StackLayout bla = new StackLayout() { BackgroundColor = Colors.White, Padding = new Thickness(10, 40, 10, 10) };
-                    bla.Children.Add(new Label() { Text = L10n.Localize("Email"), TextColor = Colors.Black });
-                    bla.Children.Add(username);
-                    bla.Children.Add(new Label() { Text = L10n.Localize("Password"), TextColor = Colors.Black });
-                    bla.Children.Add(password);
-                    bla.Children.Add(buttonLogin);
-                    bla.Children.Add(linkForgotPassword);
+                    StackLayout layout = new StackLayout() { BackgroundColor = Colors.White, Padding = new Thickness(10, 40, 10, 10) };
+                    layout.Children.Add(new Label() { Text = L10n.Localize("Email"), TextColor = Colors.Black });
+                    layout.Children.Add(username);
+                    layout.Children.Add(new Label() { Text = L10n.Localize("Password"), TextColor = Colors.Black });
+                    layout.Children.Add(password);
+                    layout.Children.Add(buttonLogin);
+                    layout.Children.Add(linkForgotPassword);
 
-                    bla.Children.Add(new BoxView { HorizontalOptions = LayoutOptions.Fill });
+                    layout.Children.Add(new BoxView { HorizontalOptions = LayoutOptions.Fill });
 
-                    sv.Content = bla;
+                    sv.Content = layout;
 
                     this.Content = sv;
                 }
