@@ -14,11 +14,11 @@ namespace LanvoLix.Services
         /// </summary>
         public async Task<bool> PostTravelDistanceEntry(TravelDistanceEntry TravelDistanceEntry)
         {
-            var appointment = JsonConvert.SerializeObject(TravelDistanceEntry);
+            var serializedEntry = JsonConvert.SerializeObject(TravelDistanceEntry);
 
             var request = new HttpRequestMessage()
             {
-                Content = new StringContent(appointment, Encoding.UTF8, "application/json")
+                Content = new StringContent(serializedEntry, Encoding.UTF8, "application/json")
             };
 
             request.Headers.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
@@ -38,11 +38,11 @@ namespace LanvoLix.Services
         /// </summary>
         public async Task<bool> PutTravelDistanceEntry(TravelDistanceEntry TravelDistanceEntry)
         {
-            var appointment = JsonConvert.SerializeObject(TravelDistanceEntry);
+            var serializedEntry = JsonConvert.SerializeObject(TravelDistanceEntry);
 
             var request = new HttpRequestMessage()
             {
-                Content = new StringContent(appointment, Encoding.UTF8, "application/json")
+                Content = new StringContent(serializedEntry, Encoding.UTF8, "application/json")
             };
 
             request.Headers.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
