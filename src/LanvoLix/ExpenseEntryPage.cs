@@ -270,17 +270,17 @@ namespace LanvoLix
                 Spacing = 3,
                 Children =
                 {
-               new Label { TextColor =Colors.Black, HorizontalTextAlignment = TextAlignment.Start, Text = (String)L10n.Localize("SelectDate")
+               new Label { TextColor =Colors.Black, HorizontalTextAlignment = TextAlignment.Start, Text = L10n.Localize("SelectDate")
                },
                datePicker,
                parentProjectPicker,
                projectPicker,
                activityPicker,
-               new Label { HorizontalTextAlignment = TextAlignment.Start, Text = (String)L10n.Localize("EnterDescription") , TextColor =Colors.Black },
+               new Label { HorizontalTextAlignment = TextAlignment.Start, Text = L10n.Localize("EnterDescription") , TextColor =Colors.Black },
                descriptionEntry,
-               new Label { HorizontalTextAlignment = TextAlignment.Start, Text = (String)L10n.Localize("EnterCosts") , TextColor =Colors.Black },
+               new Label { HorizontalTextAlignment = TextAlignment.Start, Text = L10n.Localize("EnterCosts") , TextColor =Colors.Black },
                costsEntry,
-               new Label { HorizontalTextAlignment = TextAlignment.Start, Text = (String)L10n.Localize("EnterNotes") , TextColor =Colors.Black },
+               new Label { HorizontalTextAlignment = TextAlignment.Start, Text = L10n.Localize("EnterNotes") , TextColor =Colors.Black },
                notesEntry,
                 }
             };
@@ -696,7 +696,7 @@ namespace LanvoLix
 
             if (!string.IsNullOrEmpty(descriptionEntry.Text) && descriptionEntry.Text.Length > 140)
             {
-                sb.Append(string.Format((String)L10n.Localize("ValidateDescription"), (int?)descriptionEntry.Text.Length));
+                sb.Append(string.Format(L10n.Localize("ValidateDescription"), descriptionEntry.Text.Length));
             }
 
             // An empty cost and a cost that does not parse produce the same message.
@@ -731,7 +731,7 @@ namespace LanvoLix
 
             if (!string.IsNullOrEmpty(notesEntry.Text) && notesEntry.Text.Length > 140)
             {
-                sb.Append(string.Format((String)L10n.Localize("ValidateNotes"), (int?)notesEntry.Text.Length));
+                sb.Append(string.Format(L10n.Localize("ValidateNotes"), notesEntry.Text.Length));
             }
             
             // The project-level rule is checked only when a project is selected, because the

@@ -245,7 +245,7 @@ namespace LanvoLix
 
                 content = new Grid
                 {
-                    Padding = (Thickness)10,
+                    Padding = 10,
                     RowDefinitions =
                     {
                         new RowDefinition { Height = GridLength.Auto },

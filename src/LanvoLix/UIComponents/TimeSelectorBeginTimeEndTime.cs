@@ -156,10 +156,10 @@ public class TimeSelectorBeginTimeEndTime : ContentView
         {
             Children =
             {
-                buttonStartTime as View,
-                startTimeLabel as View,
-                buttonEndTime as View,
-                endTimeLabel as View
+                buttonStartTime,
+                startTimeLabel,
+                buttonEndTime,
+                endTimeLabel
             }
         };
         Content = stack;
@@ -220,7 +220,7 @@ public class TimeSelectorBeginTimeEndTime : ContentView
         if (!string.IsNullOrEmpty(this.org?.DefaultStartTimeApp))
         {
             TimeSpan.TryParse(this.org?.DefaultStartTimeApp, out TimeSpan result);
-            return new TimeSpan(result.Hours, result.Minutes, result.Seconds);;
+            return new TimeSpan(result.Hours, result.Minutes, result.Seconds);
         }
         return new TimeSpan(9, 0, 0);
     }
@@ -233,7 +233,7 @@ public class TimeSelectorBeginTimeEndTime : ContentView
         if (!string.IsNullOrEmpty(this.org?.DefaultEndTimeApp))
         {
             TimeSpan.TryParse(this.org?.DefaultEndTimeApp, out TimeSpan result);
-            return new TimeSpan(result.Hours, result.Minutes, result.Seconds);;
+            return new TimeSpan(result.Hours, result.Minutes, result.Seconds);
         }
         return new TimeSpan(12, 0, 0);
     }
@@ -277,14 +277,14 @@ public class TimeSelectorBeginTimeEndTime : ContentView
         // preference change after loading would read the picker that was never built.
         if (Is15MinIntervalEnabled() && DeviceInfo.Current.Platform == DevicePlatform.Android)
         {
-            if (this.startTimeInterval != null!)
+            if (this.startTimeInterval != null)
             {
                 return this.startTimeInterval.SelectedTime.GetValueOrDefault();
             }
         }
         else
         {
-            if (this.startTime != null!)
+            if (this.startTime != null)
             {
                 return this.startTime.Time ?? TimeSpan.Zero;
             }
@@ -297,14 +297,14 @@ public class TimeSelectorBeginTimeEndTime : ContentView
     {
         if (Is15MinIntervalEnabled() && DeviceInfo.Current.Platform == DevicePlatform.Android)
         {
-            if (this.endTimeInterval != null!)
+            if (this.endTimeInterval != null)
             {
                 return this.endTimeInterval.SelectedTime.GetValueOrDefault();
             }
         }
         else
         {
-            if (this.endTime != null!)
+            if (this.endTime != null)
             {
                 return this.endTime.Time ?? TimeSpan.Zero;
             }
