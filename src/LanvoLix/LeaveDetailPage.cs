@@ -225,7 +225,7 @@ namespace LanvoLix
             {
                 sb.Append(L10n.Localize("ValidateHours") + Environment.NewLine);
             }
-            else if (!string.IsNullOrEmpty(hourEntry.Text) && !decimal.TryParse(hourEntry.Text, out decimal buff2))
+            else if (!string.IsNullOrEmpty(hourEntry.Text) && !decimal.TryParse(hourEntry.Text, out _))
             {
                 sb.Append(L10n.Localize("ValidateHoursDecimal") + Environment.NewLine);
             }

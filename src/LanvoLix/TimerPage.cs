@@ -1225,9 +1225,8 @@ namespace LanvoLix
                     LocationStartTime = locationStartTime != null ? System.Text.Json.JsonSerializer.Serialize(locationStartTime) : null // store location
                 };
 
-            // EndTime = DateTime.MaxValue marks the first interval as still open.
-            var i = new TimerInterval() { StartTime = DateTime.UtcNow, EndTime = DateTime.MaxValue, Id = Guid.NewGuid(), TimerId = timer.Id};
-                timer.TimerIntervals.Add(i);
+                // EndTime = DateTime.MaxValue marks the first interval as still open.
+                timer.TimerIntervals.Add(new TimerInterval() { StartTime = DateTime.UtcNow, EndTime = DateTime.MaxValue, Id = Guid.NewGuid(), TimerId = timer.Id});
 
                 try
                 {
