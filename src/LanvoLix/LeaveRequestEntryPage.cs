@@ -27,20 +27,16 @@ namespace LanvoLix
 
         public LeaveRequestEntryPage()
         {
-            {
-                // Forces the light theme app-wide, matching the hard-coded black text and white
-                // background below.
-                Application.Current.UserAppTheme = AppTheme.Light;
-                this.viewModel = new LeaveRequestEntryPageViewModel();
-            }
+            // Forces the light theme app-wide, matching the hard-coded black text and white
+            // background below.
+            Application.Current.UserAppTheme = AppTheme.Light;
+            this.viewModel = new LeaveRequestEntryPageViewModel();
         }
 
         public LeaveRequestEntryPage(LeaveRequestListItem leaveRequest)
         {
-            {
-                Application.Current.UserAppTheme = AppTheme.Light;
-                this.viewModel = new LeaveRequestEntryPageViewModel() { LeaveRequest = leaveRequest };
-            }
+            Application.Current.UserAppTheme = AppTheme.Light;
+            this.viewModel = new LeaveRequestEntryPageViewModel() { LeaveRequest = leaveRequest };
         }
 
         protected async override void OnAppearing()
@@ -348,18 +344,16 @@ namespace LanvoLix
                         continue;
                     }
 
+                    // Two inclusive ranges overlap exactly when each starts on or before the
+                    // other ends, so a request touching another on a single shared day is
+                    // rejected. Example: 3–5 against 5–9 overlaps on the 5th, 3–5 against 6–9
+                    // does not.
+                    if (this.datePickerStartDate.Date <= leaveRequest.EndDate && this.datePickerEndDate?.Date >= leaveRequest.StartDate)
                     {
-                        // Two inclusive ranges overlap exactly when each starts on or before the
-                        // other ends, so a request touching another on a single shared day is
-                        // rejected. Example: 3–5 against 5–9 overlaps on the 5th, 3–5 against 6–9
-                        // does not.
-                        if (this.datePickerStartDate.Date <= leaveRequest.EndDate && this.datePickerEndDate?.Date >= leaveRequest.StartDate)
-                        {
-                            errors.Append(L10n.Localize("ValidateLeaveRequestOverlaps") + Environment.NewLine);
-                            // One overlap message is enough, so the scan stops at the first hit
-                            // instead of repeating the error per conflicting request.
-                            break;
-                        }
+                        errors.Append(L10n.Localize("ValidateLeaveRequestOverlaps") + Environment.NewLine);
+                        // One overlap message is enough, so the scan stops at the first hit
+                        // instead of repeating the error per conflicting request.
+                        break;
                     }
                 }
             }
