@@ -12,7 +12,7 @@ public class HourListFooterGrid : Grid
 
     public HourListFooterGrid()
     {
-        var txtSign = new Label() { FontSize = 14, Text = L10n.Localize("HourFooterText") };
+        var captionLabel = new Label() { FontSize = 14, Text = L10n.Localize("HourFooterText") };
         hourLabel = new Label() { FontSize = 16, Text = "00:00" };
         Padding = new Thickness(0, 5);
         VerticalOptions = LayoutOptions.Fill;
@@ -26,7 +26,7 @@ public class HourListFooterGrid : Grid
             new ColumnDefinition { Width = new GridLength(20, GridUnitType.Star) }
         };
         // Add labels to the Grid
-        this.Add(new StackLayout { VerticalOptions = LayoutOptions.Center, Spacing = 0, Children = { txtSign } }, 0, 0);
+        this.Add(new StackLayout { VerticalOptions = LayoutOptions.Center, Spacing = 0, Children = { captionLabel } }, 0, 0);
         this.Add(hourLabel, 1, 0);
     }
 
