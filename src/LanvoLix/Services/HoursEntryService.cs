@@ -234,8 +234,6 @@ public class HoursEntryService : ServiceBase
     /// </summary>
     public async System.Threading.Tasks.Task DeleteHoursEntry(Guid guid)
     {
-        List<HoursEntry> hoursEntries = new List<HoursEntry>();
-
         using HttpClient httpClient = await BuildHttpClientAsync().ConfigureAwait(false);
         var uri = new Uri(App.ApiUrl + "/HoursEntry/" + guid.ToString());
         using var response = await RetryPolicies.GetRetryPolicy().ExecuteAsync(() => httpClient.DeleteAsync(uri)).ConfigureAwait(false);

@@ -89,11 +89,10 @@ namespace LanvoLix.Services
             }
 
             // Newest date first, and within one date the most recently created entry first.
-            var toReturn = result
+            return result
                 .OrderByDescending(m => m.Date)
                 .ThenByDescending(m => m.Created)
                 .ToList();
-            return toReturn;
         }
 
         /// <summary>
@@ -161,11 +160,10 @@ namespace LanvoLix.Services
                 throw new Exception(responseString);
             }
 
-            var toReturn = result
+            return result
                 .OrderByDescending(m => m.Date)
                 .ThenByDescending(m => m.Created)
                 .ToList();
-            return toReturn;
         }
 
         /// <summary>
