@@ -33,7 +33,7 @@ public partial class AboutPage : LanvoLixBasePage
         BindingContext = new AboutViewModel();
     }
 
-    private void Button_Clicked(object sender, EventArgs e)
+    private void ButtonGoBack_Clicked(object sender, EventArgs e)
     {
         // Replaces the root page of the first window with a new shell, so this page is not popped
         // back to.

@@ -46,24 +46,24 @@ namespace SolroLia.Views
             base.OnAppearing();
 
             // Debug logging for login state changes
-            System.Diagnostics.Debug.WriteLine($"M9InviteUserPage: OnAppearing - Checking login state");
+            System.Diagnostics.Debug.WriteLine("InviteUserPage: OnAppearing - Checking login state");
 
             // Verify the user's login state when the page is about to appear.
             if (!(await LoginManager.IsLoggedInAsync()))
             {
                 // Debug logging for login state changes
-                System.Diagnostics.Debug.WriteLine($"M9InviteUserPage: OnAppearing - Username/password unavailable or logged out. Redirecting to login.");
+                System.Diagnostics.Debug.WriteLine("InviteUserPage: OnAppearing - Username/password unavailable or logged out. Redirecting to login.");
 
                 // If not logged in, redirect to the login page (replacing the whole application content).
-                var mainPage = Application.Current?.Windows.FirstOrDefault();
-                if (mainPage != null)
+                var window = Application.Current?.Windows.FirstOrDefault();
+                if (window != null)
                 {
-                    mainPage.Page = new AppShell();
+                    window.Page = new AppShell();
                 }
             }
         }
 
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void ButtonInviteUser_Clicked(object sender, EventArgs e)
         {
             bool validationSucceeded = true;
 

@@ -104,11 +104,10 @@ public partial class LandingPage : LanvoLixBasePage
 #pragma warning restore CA1416 // Validate platform compatibility
             }
         }
-        catch (System.Exception ex)
+        catch (System.Exception)
         {
             // Any exception from the login is shown as the same failure alert, with an OK button
             // instead of Retry.
-            _ = (System.Exception?)ex;
 #pragma warning disable CA1416 // Validate platform compatibility
             await DisplayAlert(L10n.Localize("LoginError"), L10n.Localize("LoginFailed"), "OK");
 #pragma warning restore CA1416 // Validate platform compatibility
