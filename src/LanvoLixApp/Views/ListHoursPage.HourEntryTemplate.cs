@@ -4,11 +4,11 @@ namespace LanvoLixApp.Views {
     
     public partial class ListHoursPage : global::LanvoLixApp.UIComponents.LanvoLixBasePage {
         
-        private sealed partial class hw {
+        private sealed partial class HourEntryTemplate {
 
             private readonly ListHoursPage root;
 
-            public hw(ListHoursPage root) {
+            public HourEntryTemplate(ListHoursPage root) {
                 this.root = root;
             }
 

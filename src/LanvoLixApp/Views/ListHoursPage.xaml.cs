@@ -61,7 +61,7 @@ public partial class ListHoursPage : LanvoLixBasePage
         InitializeComponent();
         ViewModel = new HoursEntryPageViewModel();
         BindingContext = ViewModel;
-        HourEntriesCollectionView.ItemTemplate = new DataTemplate(() => new hw(this).LoadDataTemplate());
+        HourEntriesCollectionView.ItemTemplate = new DataTemplate(() => new HourEntryTemplate(this).LoadDataTemplate());
         Back.IsVisible = UpdateAnotherUser;
         Timer.IsVisible = !UpdateAnotherUser;
         DemoWarning.IsVisible = demoMode;
