@@ -25,32 +25,32 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 		var outerLayout = new StackLayout();
 
 		var cell = new LanvoLixViewCell();
-		var stackLayout0 = new StackLayout { VerticalOptions = LayoutOptions.Start };
+		var itemLayout = new StackLayout { VerticalOptions = LayoutOptions.Start };
 
 		var grid = RegisterTemplateName(nameScope, new Grid(), "GridMaterialEntryHeader");
 		// Star widths split the header 35:65 between unit and amount, whatever the row width.
 		grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(35.0, GridUnitType.Star) });
 		grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(65.0, GridUnitType.Star) });
 
-		var labelShort = RegisterTemplateName(nameScope, new Label(), "MaterialUnitName");
-		labelShort.SetValue(Grid.ColumnProperty, 0);
-		labelShort.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
-		labelShort.SetBinding(Label.TextProperty, new Binding(nameof(MaterialsEntry.MaterialUnitName)));
-		labelShort.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Medium, typeof(Label)));
-		labelShort.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Start);
-		labelShort.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
-		grid.Children.Add(labelShort);
+		var materialUnitName = RegisterTemplateName(nameScope, new Label(), "MaterialUnitName");
+		materialUnitName.SetValue(Grid.ColumnProperty, 0);
+		materialUnitName.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
+		materialUnitName.SetBinding(Label.TextProperty, new Binding(nameof(MaterialsEntry.MaterialUnitName)));
+		materialUnitName.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Medium, typeof(Label)));
+		materialUnitName.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Start);
+		materialUnitName.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
+		grid.Children.Add(materialUnitName);
 
-		var labelLong = RegisterTemplateName(nameScope, new Label(), "Amount");
-		labelLong.SetValue(Grid.ColumnProperty, 1);
-		labelLong.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
-		labelLong.SetBinding(Label.TextProperty, new Binding(nameof(MaterialsEntry.Amount)));
-		labelLong.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Medium, typeof(Label)));
-		labelLong.SetValue(View.HorizontalOptionsProperty, LayoutOptions.End);
-		labelLong.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
-		grid.Children.Add(labelLong);
+		var amount = RegisterTemplateName(nameScope, new Label(), "Amount");
+		amount.SetValue(Grid.ColumnProperty, 1);
+		amount.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
+		amount.SetBinding(Label.TextProperty, new Binding(nameof(MaterialsEntry.Amount)));
+		amount.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Medium, typeof(Label)));
+		amount.SetValue(View.HorizontalOptionsProperty, LayoutOptions.End);
+		amount.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
+		grid.Children.Add(amount);
 
-		stackLayout0.Children.Add(grid);
+		itemLayout.Children.Add(grid);
 
 		var activity = RegisterTemplateName(nameScope, new Label(), "Activity");
 		activity.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
@@ -61,7 +61,7 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 		activity.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Default, typeof(Label)));
 		activity.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Start);
 		activity.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
-		stackLayout0.Children.Add(activity);
+		itemLayout.Children.Add(activity);
 
 		var description = RegisterTemplateName(nameScope, new Label(), "Description");
 		description.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
@@ -71,7 +71,7 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 		description.SetValue(Label.FontAttributesProperty, FontAttributes.Italic);
 		description.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Start);
 		description.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
-		stackLayout0.Children.Add(description);
+		itemLayout.Children.Add(description);
 
 		var gridFooter = RegisterTemplateName(nameScope, new Grid(), "GridMaterialEntryDetails");
 		// Footer columns split 20:25:55 for date, costs and user.
@@ -90,21 +90,21 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 		gridFooter.Children.Add(date);
 
 		// Caption and amount sit side by side in column 1 of the footer.
-		var stackLayout1 = new StackLayout { Orientation = StackOrientation.Horizontal };
-		stackLayout1.SetValue(Grid.ColumnProperty, 1);
+		var costsLayout = new StackLayout { Orientation = StackOrientation.Horizontal };
+		costsLayout.SetValue(Grid.ColumnProperty, 1);
 
-		var costsValue = RegisterTemplateName(nameScope, new Label(), "CostsLabel");
-		costsValue.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
-		costsValue.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(MaterialsEntry.Costs), converter: (IValueConverter)GetTemplateResource("displayCosts")));
+		var costsLabel = RegisterTemplateName(nameScope, new Label(), "CostsLabel");
+		costsLabel.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
+		costsLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(MaterialsEntry.Costs), converter: (IValueConverter)GetTemplateResource("displayCosts")));
 		// Binds to the whole entry, and the L10n converter with parameter "Costs" gives the
 		// translated caption; the entry itself does not feed the text. Visibility uses the same
 		// displayCosts test as the value label, so caption and amount show or hide together.
-		costsValue.SetBinding(Label.TextProperty, new Binding(".", converter: (IValueConverter)GetTemplateResource("L10n"), converterParameter: "Costs"));
-		costsValue.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Micro, typeof(Label)));
-		costsValue.SetValue(Label.FontAttributesProperty, FontAttributes.Bold);
-		costsValue.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Start);
-		costsValue.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
-		stackLayout1.Children.Add(costsValue);
+		costsLabel.SetBinding(Label.TextProperty, new Binding(".", converter: (IValueConverter)GetTemplateResource("L10n"), converterParameter: "Costs"));
+		costsLabel.SetValue(Label.FontSizeProperty, Device.GetNamedSize(NamedSize.Micro, typeof(Label)));
+		costsLabel.SetValue(Label.FontAttributesProperty, FontAttributes.Bold);
+		costsLabel.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Start);
+		costsLabel.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
+		costsLayout.Children.Add(costsLabel);
 
 		var costs = RegisterTemplateName(nameScope, new Label(), "Costs");
 		costs.SetValue(VisualElement.BackgroundColorProperty, Colors.Transparent);
@@ -114,9 +114,9 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 		costs.SetValue(Label.FontAttributesProperty, FontAttributes.Bold);
 		costs.SetValue(View.HorizontalOptionsProperty, LayoutOptions.End);
 		costs.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
-		stackLayout1.Children.Add(costs);
+		costsLayout.Children.Add(costs);
 
-		gridFooter.Children.Add(stackLayout1);
+		gridFooter.Children.Add(costsLayout);
 
 		var userName = RegisterTemplateName(nameScope, new Label(), "UserName");
 		userName.SetValue(Grid.ColumnProperty, 2);
@@ -129,9 +129,9 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 		userName.SetValue(View.VerticalOptionsProperty, LayoutOptions.Start);
 		gridFooter.Children.Add(userName);
 
-		stackLayout0.Children.Add(gridFooter);
+		itemLayout.Children.Add(gridFooter);
 
-		cell.SetValue(ContentView.ContentProperty, stackLayout0);
+		cell.SetValue(ContentView.ContentProperty, itemLayout);
 		outerLayout.Children.Add(cell);
 
 		var separator = new BoxView();
