@@ -281,11 +281,11 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
     }
     private async void ModifyMaterialEntry_Clicked(object? sender, EventArgs e)
     {
-        await this.EditMaterialUnit();
+        await this.EditMaterialEntry();
     }
     async private void DeleteMaterialEntry_Clicked(object? sender, EventArgs e)
     {
-        await this.RemoveMaterialUnit();
+        await this.RemoveMaterialEntry();
         await this.RefreshList();
     }
 
@@ -293,7 +293,7 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
     /// Checks run in order: something is selected, then the user may edit it. Each failure shows
     /// its own alert.
     /// </summary>
-    async private Task EditMaterialUnit()
+    async private Task EditMaterialEntry()
     {
 
         if (MaterialEntries.SelectedItem != null)
@@ -328,7 +328,7 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
         }
     }
 
-    async private Task RemoveMaterialUnit()
+    async private Task RemoveMaterialEntry()
     {
         if (MaterialEntries.SelectedItem != null)
         {
