@@ -96,8 +96,8 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
         {
             this.ProjectPicker.ClearLogicalChildren();
             this.ProjectPicker.Text = string.Empty;
-            var ss = new ProjectService();
-            projects = await ss.GetSubProjects(parentProjectId.Value);
+            var projectService = new ProjectService();
+            projects = await projectService.GetSubProjects(parentProjectId.Value);
 
             foreach (var item in projects)
             {
@@ -165,8 +165,8 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 
     private async Task FillParentProjectDropdownList()
     {
-        var ss = new ProjectService();
-        parentProjects = await ss.GetParentProjects();
+        var projectService = new ProjectService();
+        parentProjects = await projectService.GetParentProjects();
 
         foreach (var item in parentProjects)
         {
@@ -191,8 +191,8 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
     private async Task FillProjectDropdownList()
     {
         this.ProjectPicker.ClearLogicalChildren();
-        var ss = new ProjectService();
-        projects = await ss.GetProjects();
+        var projectService = new ProjectService();
+        projects = await projectService.GetProjects();
 
         foreach (var item in projects)
         {
@@ -353,13 +353,10 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
     /// </summary>
     async void projectPicker_SelectedIndexChanged(object? sender, EventArgs e)
     {
-        Project selectedProject = null;
-
         var pickedProject = this.ProjectPicker.SelectedItem as Project;
         if (pickedProject != null)
         {
-            selectedProject = pickedProject;
-            ViewModel.SelectedProject = selectedProject;
+            ViewModel.SelectedProject = pickedProject;
         }
         await RefreshList();
     }
@@ -367,12 +364,7 @@ public partial class ListMaterialEntriesPage : LanvoLixBasePage
 
     async void ParentProjectPicker_SelectedIndexChangedAsync(object? sender, EventArgs e)
     {
-        Project? pickedProject = null;
-        var selProject = this.ParentProjectPicker.SelectedItem as Project;
-        if (selProject != null)
-        {
-            pickedProject = selProject;
-        }
+        var pickedProject = this.ParentProjectPicker.SelectedItem as Project;
 
         await RefreshList();
 
