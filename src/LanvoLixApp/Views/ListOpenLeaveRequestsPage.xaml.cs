@@ -41,7 +41,7 @@ public partial class ListOpenLeaveRequestsPage : LanvoLixBasePage
     {
         // Orders by StartDate descending, so the request with the latest start date is listed
         // first.
-        var LeaveRequests = (await new ApprovalService().GetOpenLeaveRequestsForApproval()).Select(lr => new LanvoLix.Models.LeaveRequestListItem
+        var leaveRequests = (await new ApprovalService().GetOpenLeaveRequestsForApproval()).Select(lr => new LanvoLix.Models.LeaveRequestListItem
         {
             Id = lr.Id,
             Comment = lr.Comment,
@@ -52,20 +52,20 @@ public partial class ListOpenLeaveRequestsPage : LanvoLixBasePage
             UserName=lr.UserName
         }).OrderByDescending(i => i.StartDate);
 
-        ViewModel.LeaveRequests = new System.Collections.ObjectModel.ObservableCollection<LanvoLix.Models.LeaveRequestListItem>(LeaveRequests);
+        ViewModel.LeaveRequests = new System.Collections.ObjectModel.ObservableCollection<LanvoLix.Models.LeaveRequestListItem>(leaveRequests);
         // The selection is cleared before the new items go in. This forces the manager to pick
         // again after every refresh, which the null check in approve and reject depends on.
         this.LeaveRequests.SelectedItem = null;
         this.LeaveRequests.ItemsSource = ViewModel.LeaveRequests;
 
-        var requests=LeaveRequests.Any();    
+        var hasRequests=leaveRequests.Any();    
         
         // The empty notice and the list with its buttons are mutually exclusive. Both are driven
         // by the same Any() result.
-        NoOpenRequests.IsVisible = !requests;
-        this.LeaveRequests.IsVisible = requests;
-        ApproveLeaveRequestButton.IsVisible = requests;
-        RejectLeaveRequestButton.IsVisible = requests;
+        NoOpenRequests.IsVisible = !hasRequests;
+        this.LeaveRequests.IsVisible = hasRequests;
+        ApproveLeaveRequestButton.IsVisible = hasRequests;
+        RejectLeaveRequestButton.IsVisible = hasRequests;
     }
 
     private async void ApproveLeaveRequest_Clicked(object sender, EventArgs e)
