@@ -53,8 +53,8 @@ namespace LanvoLixApp.Views
             // Controls are disabled only when the organisation restricts project management to
             // admins and the current user is not an org admin; otherwise they are left as they
             // are.
-            bool otl = !await IsOrgAdminRole() && org.OnlyOrgAdminManageProject;
-            if (otl)
+            bool projectManagementRestricted = !await IsOrgAdminRole() && org.OnlyOrgAdminManageProject;
+            if (projectManagementRestricted)
             {
                 DeleteProject.IsEnabled = false;
                 ModifyProject.IsEnabled = false;
