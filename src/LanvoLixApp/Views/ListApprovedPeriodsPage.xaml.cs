@@ -101,15 +101,15 @@ public partial class ListApprovedPeriodsPage : LanvoLixBasePage
 
     private async void ApprovedPeriods_SelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
-        var ai = ApprovedPeriods.SelectedItem as ApprovedPeriodListItem;
-        if (ai == null)
+        var selectedPeriod = ApprovedPeriods.SelectedItem as ApprovedPeriodListItem;
+        if (selectedPeriod == null)
         {
             return;
         }
         // Tapping the already-highlighted item reloads the list from the service, which rebuilds
         // every item and so clears both the highlight and the selection; the tracked item is then
         // forgotten.
-        if (ai.IsSelected)
+        if (selectedPeriod.IsSelected)
         {
             await GetApprovedPeriods();
             lastItemSelected = null;
@@ -118,12 +118,12 @@ public partial class ListApprovedPeriodsPage : LanvoLixBasePage
         {
             // Only one item is highlighted at a time: mark the new pick, then unmark the previous
             // one tracked in lastItemSelected.
-            ai.IsSelected = true;
+            selectedPeriod.IsSelected = true;
             if (lastItemSelected != null)
             {
                 lastItemSelected.IsSelected = false;
             }
-            lastItemSelected = ai;
+            lastItemSelected = selectedPeriod;
         }
 
     }
