@@ -1,3 +1,5 @@
+using LanvoLixApp.Utilities;
+
 namespace LanvoLixApp.UIComponents;
 
 /// <summary>
@@ -6,8 +8,8 @@ namespace LanvoLixApp.UIComponents;
 public class CalendarActionView : ContentView
 {
     readonly Image icon = new Image { WidthRequest = 24, HeightRequest = 24 };
-    readonly Label title = new Label { FontSize = 14, FontAttributes = FontAttributes.Bold };
-    readonly Label subtitle = new Label { FontSize = 10 };
+    readonly Label title = new Label { FontSize = FontSizes.Small, FontAttributes = FontAttributes.Bold };
+    readonly Label subtitle = new Label { FontSize = FontSizes.Micro };
 
     public CalendarActionView()
     {

@@ -17,7 +17,7 @@ public class HourEntryCell : ContentView
     {
         var parentLabel = new Label
         {
-            FontSize = 14
+            FontSize = FontSizes.Small
         };
         parentLabel.SetBinding(Label.TextProperty, "ParentProjectName");
         // Parent name and the dash separator share the same visibility binding, so a project
@@ -26,7 +26,7 @@ public class HourEntryCell : ContentView
 
         var dashlabel = new Label
         {
-            FontSize = 14,
+            FontSize = FontSizes.Small,
             HorizontalOptions = LayoutOptions.Start,
             VerticalOptions = LayoutOptions.Start,
             LineBreakMode = LineBreakMode.WordWrap,
@@ -36,7 +36,7 @@ public class HourEntryCell : ContentView
 
         var projectLabel = new Label
         {
-            FontSize = 14,
+            FontSize = FontSizes.Small,
             HorizontalOptions = LayoutOptions.Start,
             VerticalOptions = LayoutOptions.Start,
             LineBreakMode = LineBreakMode.WordWrap
@@ -45,14 +45,14 @@ public class HourEntryCell : ContentView
 
         var aktivityLbl = new Label
         {
-            FontSize = 10
+            FontSize = FontSizes.Micro
         };
         aktivityLbl.SetBinding(Label.TextProperty, "FormattedActivity");
         aktivityLbl.SetBinding(Label.IsVisibleProperty, new Binding("FormattedActivity", converter: new TextToBoolConverter()));
 
         var commentLbl = new Label
         {
-            FontSize = 10,
+            FontSize = FontSizes.Micro,
             FontAttributes = FontAttributes.Italic,
         };
         commentLbl.SetBinding(Label.TextProperty, "Comment");
@@ -60,13 +60,13 @@ public class HourEntryCell : ContentView
 
         var dateLbl = new Label
         {
-            FontSize = 10,
+            FontSize = FontSizes.Micro,
         };
         dateLbl.SetBinding(Label.TextProperty, "FormattedDate");
 
         var timespannLbl = new Label
         {
-            FontSize = 10
+            FontSize = FontSizes.Micro
         };
         timespannLbl.SetBinding(Label.TextProperty, "FormattedStartEndTime");
         timespannLbl.SetBinding(Label.IsVisibleProperty, new Binding("FormattedStartEndTime", converter: new TextToBoolConverter()));
@@ -75,34 +75,34 @@ public class HourEntryCell : ContentView
         // rest stay locals.
         breakTimeLabel = new Label
         {
-            FontSize = 10,
+            FontSize = FontSizes.Micro,
         };
         breakTimeLabel.SetBinding(Label.TextProperty, "FormattedBreakTime");
         breakTimeLabel.SetBinding(Label.IsVisibleProperty, new Binding("FormattedBreakTime", converter: new TextToBoolConverter()));
 
         travelLabel = new Label
         {
-            FontSize = 10,
+            FontSize = FontSizes.Micro,
         };
         travelLabel.SetBinding(Label.TextProperty, "TravelText");
         travelLabel.SetBinding(Label.IsVisibleProperty, new Binding("TravelText", converter: new TextToBoolConverter()));
 
         var amountLbl = new Label
         {
-            FontSize = 16,
+            FontSize = FontSizes.Medium,
             HorizontalOptions = LayoutOptions.End,
         };
         amountLbl.SetBinding(Label.TextProperty, "FormattedTimeAmount");
 
         var hourlyRateLbl = new Label
         {
-            FontSize = 10,
+            FontSize = FontSizes.Micro,
         };
         hourlyRateLbl.SetBinding(Label.TextProperty, "HourlyRateName");
 
         var locationAddress = new Label
         {
-            FontSize = 10,
+            FontSize = FontSizes.Micro,
         };
         locationAddress.SetBinding(Label.TextProperty, "LocationAddress");
         locationAddress.SetBinding(Label.IsVisibleProperty, new Binding("LocationAddress", converter: new TextToBoolConverter()));

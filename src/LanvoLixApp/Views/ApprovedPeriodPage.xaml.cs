@@ -5,6 +5,7 @@ using LanvoLix.Services;
 using LanvoLixApp.Model;
 using System.Collections.ObjectModel;
 using LanvoLixApp.UIComponents;
+using LanvoLixApp.Utilities;
 using CommunityToolkit.Mvvm.Messaging;
 
 namespace LanvoLixApp.Views;
@@ -161,12 +162,12 @@ public partial class ApprovedPeriodPage : LanvoLixBasePage
             {
                 // The longer withdraw label gets a smaller font than the approve label.
                 ApproveUserButton.Text = L10n.Localize("RemoveApproval");
-                ApproveUserButton.FontSize = 10;
+                ApproveUserButton.FontSize = FontSizes.Micro;
             }
             else
             {
                 ApproveUserButton.Text = L10n.Localize("Approve");
-                ApproveUserButton.FontSize = 14;
+                ApproveUserButton.FontSize = FontSizes.Small;
             }
         }
     }
