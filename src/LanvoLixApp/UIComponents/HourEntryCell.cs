@@ -109,7 +109,7 @@ public class HourEntryCell : ContentView
 
         // Date, times, break, travel and rate sit on one horizontal line with no wrapping, so long
         // values can run past the cell edge.
-        var CommentStack = new StackLayout
+        var detailsStack = new StackLayout
         {
             Orientation = StackOrientation.Horizontal,
             Children = { dateLbl, timespannLbl, breakTimeLabel ,travelLabel,hourlyRateLbl }
@@ -148,7 +148,7 @@ public class HourEntryCell : ContentView
                 Children =
                 {
                     nameStack,
-                    CommentStack,
+                    detailsStack,
                     aktivityLbl,
                     commentLbl,
                     locationAddress
