@@ -16,7 +16,6 @@ public class AppDelegate : MauiUIApplicationDelegate
 
         // Only the backend address differs from the Android launcher; the logging arguments are
         // the same no-op logger.
-        var app = MauiProgram.CreateMauiApp(new Uri("http://127.0.0.1:7116"), false, nullLogger, nullLogger);
-        return app;
+        return MauiProgram.CreateMauiApp(new Uri("http://127.0.0.1:7116"), false, nullLogger, nullLogger);
     }
 }

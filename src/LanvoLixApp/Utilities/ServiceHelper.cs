@@ -9,7 +9,6 @@ public static class ServiceHelper
     public static T GetService<T>() where T : class
     {
         // Throws instead of returning null, so callers never have to check the result.
-        T _service = IPlatformApplication.Current?.Services?.GetService<T>() ?? throw new InvalidOperationException($"Service {typeof(T)} not found.");
-        return _service;
+        return IPlatformApplication.Current?.Services?.GetService<T>() ?? throw new InvalidOperationException($"Service {typeof(T)} not found.");
     }
 }

@@ -22,8 +22,7 @@ public partial class TryOutSignUpCompleted : LanvoLixBasePage
         if (DeviceInfo.Current.Platform == DevicePlatform.iOS && !Utilities.Utilities.IsASmallDevice())
             this.ButtonNext.Margin = new Thickness(6, 6, 6, 30);
 
-        var vm = new TryOutSignUpCompletedViewModel();
-        BindingContext = vm;
+        BindingContext = new TryOutSignUpCompletedViewModel();
     }
 
     /// <summary>
