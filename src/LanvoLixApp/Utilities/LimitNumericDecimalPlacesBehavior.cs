@@ -27,17 +27,16 @@ public class LimitNumericDecimalPlacesBehavior : Behavior<Entry>
             return;
         }
         
-        decimal _isValidDecimal;
+        decimal parsedValue;
         // Text that does not parse, such as an empty field or a lone separator, is left as it is.
-        if (Decimal.TryParse(entry.Text, out _isValidDecimal))
+        if (Decimal.TryParse(entry.Text, out parsedValue))
         {
             // A value is rejected when rounding to MaxNumberOfDecimalPlaces changes it: with 2
             // places, 1.234 is rejected and 1.23 is kept.
-            if (decimal.Round(_isValidDecimal, MaxNumberOfDecimalPlaces) != _isValidDecimal) //invalid value
+            if (decimal.Round(parsedValue, MaxNumberOfDecimalPlaces) != parsedValue) //invalid value
             {
                 //remove last character
-                string _entryText = entry.Text.Remove(entry.Text.Length - 1);
-                entry.Text = _entryText;
+                entry.Text = entry.Text.Remove(entry.Text.Length - 1);
             }
         }
     }
