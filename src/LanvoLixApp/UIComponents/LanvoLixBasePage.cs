@@ -174,18 +174,18 @@ public class LanvoLixBasePage : ContentPage
         Project2 parentProject = allProjects.Where(x => x.Id == parentProjectId).FirstOrDefault();
         Project2 project = allProjects.Where(x => x.Id == projectId).FirstOrDefault();
 
-        bool activityRequired = false;
+        bool timeTrackingCodeRequired = false;
 
         bool parentProjectRequire = parentProject?.IsTimeTrackingCodeRequired ?? false;
         bool projectRequire = project?.IsTimeTrackingCodeRequired ?? false;
 
         if (parentProjectRequire || projectRequire)
         {
-            activityRequired = true;
-            return activityRequired; // We don't need to check further
+            timeTrackingCodeRequired = true;
+            return timeTrackingCodeRequired; // We don't need to check further
         }
 
-        return activityRequired;
+        return timeTrackingCodeRequired;
     }
 
     /// <summary>
