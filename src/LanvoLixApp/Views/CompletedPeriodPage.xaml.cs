@@ -185,16 +185,16 @@ public partial class CompletedPeriodPage : LanvoLixBasePage
         if (e.CurrentSelection.FirstOrDefault() == null)
             return;
 
-        var selectedDate = e.CurrentSelection.FirstOrDefault() as CompletedPeriodListItem;
+        var selectedPeriod = e.CurrentSelection.FirstOrDefault() as CompletedPeriodListItem;
 
-        if (selectedDate == null)
+        if (selectedPeriod == null)
             return;
 
         // Only the selected row shows its project totals.
-        if (lastItemSelected != null && lastItemSelected != selectedDate)
+        if (lastItemSelected != null && lastItemSelected != selectedPeriod)
             lastItemSelected.IsSelected = false;
 
-        selectedDate.IsSelected = true;
-        lastItemSelected = selectedDate;
+        selectedPeriod.IsSelected = true;
+        lastItemSelected = selectedPeriod;
     }
 }
